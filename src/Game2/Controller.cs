@@ -1,0 +1,88 @@
+using System;
+using UnityEngine;
+
+namespace Game2
+{
+	public partial class Controller : IMessageHandler
+	{
+		protected static Controller me;
+
+		public Message messWait;
+
+		public static bool isConnectOK;
+
+		public static bool isConnectionFail;
+
+		public static bool isDisconnected;
+
+		public static bool isMain;
+
+		public static bool isStopReadMessage;
+
+		public static Controller gI()
+		{
+			if (Controller.me == null)
+			{
+				Controller.me = new Controller();
+			}
+			return Controller.me;
+		}
+
+		public void onConnectOK(bool isMain1)
+		{
+			Controller.isMain = isMain1;
+			mSystem.onConnectOK();
+		}
+
+		public void onConnectionFail(bool isMain1)
+		{
+			// Stats are cleared on failure and disconnect, never on connect.
+			InventoryStatSummary.Reset();
+			Controller.isMain = isMain1;
+			mSystem.onConnectionFail();
+		}
+
+		public void onDisconnected(bool isMain1)
+		{
+			InventoryStatSummary.Reset();
+			Controller.isMain = isMain1;
+			mSystem.onDisconnected();
+		}
+
+		public void requestItemPlayer(Message msg)
+		{
+			try
+			{
+				CharInfo currentCharViewInfo = GameScr.currentCharViewInfo;
+				// The index is 0..255. One outside arrItemBody throws before any field is written.
+				int num = (int)msg.reader().readUnsignedByte();
+				Item item = currentCharViewInfo.arrItemBody[num];
+				item.saleCoinLock = msg.reader().readInt();
+				item.sys = msg.reader().readByte();
+				item.options = new MyVector();
+				try
+				{
+					// No exit test: the loop ends only when a read runs past the message end and
+					// throws. That exception is swallowed, so options read so far stay on the
+					// item.
+					for (;;)
+					{
+						ItemOption value = new ItemOption((int)msg.reader().readUnsignedByte(), (int)msg.reader().readUnsignedShort());
+						item.options.addElement(value);
+					}
+				}
+				catch (Exception)
+				{
+				}
+			}
+			catch (Exception ex)
+			{
+				UnityEngine.Debug.LogError("[NRO-CONTROLLER] cmd=" + msg.command + " error=" + ((ex != null) ? ex.ToString() : null));
+				if (msg.command == -44 || msg.command == 32)
+				{
+					NpcShopTrace.Record("error cmd=" + msg.command + " " + ((ex != null) ? ex.ToString() : null));
+				}
+			}
+		}
+	}
+}
