@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Concurrent;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace Game1
+{
+    /// <summary>
+    /// The connection to the game's server. Frames are the command (a byte), the payload length
+    /// (a big-endian int) and the payload. A sender thread drains the packet queue and a receiver
+    /// thread reads; what arrives is handed to the handler on the game's frame by update().
+    /// </summary>
+    public class Session_ME
+    {
+        private static Session_ME instance;
+        private readonly MobilePacketQueue<Message> sendQueue = new MobilePacketQueue<Message>(256 * 1024);
+        private readonly ConcurrentQueue<Action> received = new ConcurrentQueue<Action>();
+        private readonly AutoResetEvent queued = new AutoResetEvent(false);
+        private IMessageHandler messageHandler;
+        private TcpClient client;
+        private volatile bool connected;
+
+        public static Session_ME gI()
+        {
+            if (instance == null) instance = new Session_ME();
+            return instance;
+        }
+
+        public void setHandler(IMessageHandler handler) { messageHandler = handler; }
+        public bool isConnected() { return connected; }
+
+        /// <summary>Connects to "host:port" in the background; the handler hears onConnectOK or onConnectionFail.</summary>
+        public void connect(string address)
+        {
+            int colon = address.LastIndexOf(':');
+            string host = address.Substring(0, colon);
+            int port = int.Parse(address.Substring(colon + 1));
+            new Thread(() =>
+            {
+                TcpClient socket = new TcpClient();
+                try { socket.Connect(host, port); }
+                catch (Exception) { socket.Dispose(); received.Enqueue(() => messageHandler.onConnectionFail(true)); return; }
+                client = socket; connected = true;
+                received.Enqueue(() => messageHandler.onConnectOK(true));
+                new Thread(sendLoop) { IsBackground = true, Name = "Game1 sender" }.Start();
+                receiveLoop(socket.GetStream());
+            }) { IsBackground = true, Name = "Game1 receiver" }.Start();
+        }
+
+        /// <summary>The message may be cleaned up as soon as this returns, so its bytes are taken now.</summary>
+        public void sendMessage(Message message)
+        {
+            byte[] data = message.getData();
+            if (sendQueue.Enqueue(new Message(message.command, data), data.Length + 5, () => connected)) queued.Set();
+        }
+
+        private void sendLoop()
+        {
+            try
+            {
+                NetworkStream stream = client.GetStream();
+                while (connected)
+                {
+                    Message message;
+                    if (!sendQueue.TryDequeue(out message)) { queued.WaitOne(100); continue; }
+                    message.write(stream);
+                }
+            }
+            catch (Exception) { lost(); }
+        }
+
+        private void receiveLoop(NetworkStream stream)
+        {
+            try
+            {
+                while (connected)
+                {
+                    Message message = Message.read(stream);
+                    received.Enqueue(() => messageHandler.onMessage(message));
+                }
+            }
+            catch (Exception) { lost(); }
+        }
+
+        private void lost()
+        {
+            lock (this)
+            {
+                if (!connected) return;
+                connected = false;
+            }
+            sendQueue.Clear();
+            client.Close();
+            received.Enqueue(() => messageHandler.onDisconnected(true));
+        }
+
+        public void close()
+        {
+            connected = false;
+            sendQueue.Clear();
+            if (client != null) client.Close();
+        }
+
+        /// <summary>Hands what has arrived to the handler, on the calling (frame) thread.</summary>
+        public void update()
+        {
+            Action next;
+            while (received.TryDequeue(out next)) next();
+        }
+    }
+}

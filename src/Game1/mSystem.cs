@@ -1,0 +1,9 @@
+using System;
+
+namespace Game1
+{
+    public class mSystem
+    {
+        public static long currentTimeMillis() { return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); }
+    }
+}

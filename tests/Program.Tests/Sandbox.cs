@@ -1,0 +1,26 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Each test gets its own persistent data folder, never the user's, and an empty scene.</summary>
+public abstract class Sandbox : IDisposable
+{
+    protected readonly string folder = Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N"));
+
+    protected Sandbox()
+    {
+        Directory.CreateDirectory(folder);
+        Application.persistentDataPath = folder;
+        Application.platform = RuntimePlatform.LinuxPlayer;
+        EngineLoop.Clear();
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Clear();
+        Directory.Delete(folder, true);
+    }
+}
