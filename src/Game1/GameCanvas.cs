@@ -98,7 +98,8 @@ namespace Game1
         public static void update()
         {
             Session_ME.gI().update();
-            if (IsModalInputOpen()) { ChatPopup.update(); updateOKDlg(); clearAllPointerEvent(); pXYScrollMouse = 0; }
+            bool modal = IsModalInputOpen(), down = isPointerDown, click = isPointerClick;
+            if (modal) { ChatPopup.update(); updateOKDlg(); clearAllPointerEvent(); pXYScrollMouse = 0; }
             ServerFeatureUI.UpdateMainMenu();
             ServerFeatureUI.UpdateBenefitUI();
             ServerFeatureUI.UpdateSpinUI();
@@ -106,6 +107,8 @@ namespace Game1
             // The benefit and spin panels update their own reward detail.
             if (!ServerFeatureUI.IsBenefitOpen() && !ServerFeatureUI.IsSpinOpen()) FeaturePanels.UpdateRewardDetail();
             GameScr.gI().update();
+            // A press that a modal holds is still down on the next frame.
+            if (modal && IsModalInputOpen()) { isPointerDown = down; isPointerClick = click; }
             isPointerJustDown = isPointerJustRelease = false;
             if (!isPointerDown) isPointerClick = false;
             pXYScrollMouse = 0; keyAsciiPress = 0;

@@ -18,6 +18,15 @@ namespace UnityEngine
             if (obj is MonoBehaviour behaviour) EngineLoop.Remove(behaviour);
         }
         public static void DontDestroyOnLoad(Object target) { }
+        /// <summary>As in the engine, a destroyed object compares equal to null.</summary>
+        public static bool operator ==(Object a, Object b)
+        {
+            bool aNull = a is null || a.destroyed, bNull = b is null || b.destroyed;
+            return aNull || bNull ? aNull == bNull : ReferenceEquals(a, b);
+        }
+        public static bool operator !=(Object a, Object b) { return !(a == b); }
+        public override bool Equals(object other) { return ReferenceEquals(this, other); }
+        public override int GetHashCode() { return base.GetHashCode(); }
     }
 
     public class Component : Object
@@ -60,6 +69,7 @@ namespace UnityEngine
         internal static void Remove(MonoBehaviour behaviour)
         {
             if (!live.Remove(behaviour)) return;
+            started.Remove(behaviour);
             Call(behaviour, "OnDisable");
             Call(behaviour, "OnDestroy");
         }
@@ -68,7 +78,6 @@ namespace UnityEngine
         public static void Clear()
         {
             foreach (MonoBehaviour behaviour in live.ToArray()) Object.Destroy(behaviour);
-            started.Clear();
         }
 
         public static void Frame(float deltaTime)
