@@ -42,8 +42,8 @@ namespace Game2
 				catch (Exception) { socket.Dispose(); received.Enqueue(() => messageHandler.onConnectionFail(true)); return; }
 				client = socket; connected = true;
 				received.Enqueue(() => messageHandler.onConnectOK(true));
-				new Thread(sendLoop) { IsBackground = true, Name = "Game2 sender" }.Start();
-				receiveLoop(socket.GetStream());
+				new Thread(() => sendLoop(socket)) { IsBackground = true, Name = "Game2 sender" }.Start();
+				receiveLoop(socket);
 			}) { IsBackground = true, Name = "Game2 receiver" }.Start();
 		}
 
@@ -54,50 +54,55 @@ namespace Game2
 			if (sendQueue.Enqueue(new Message(message.command, data), data.Length + 5, () => connected)) queued.Set();
 		}
 
-		private void sendLoop()
+		private void sendLoop(TcpClient socket)
 		{
 			try
 			{
-				NetworkStream stream = client.GetStream();
-				while (connected)
+				NetworkStream stream = socket.GetStream();
+				while (connected && client == socket)
 				{
 					Message message;
 					if (!sendQueue.TryDequeue(out message)) { queued.WaitOne(100); continue; }
 					message.write(stream);
 				}
 			}
-			catch (Exception) { lost(); }
+			catch (Exception) { lost(socket); }
 		}
 
-		private void receiveLoop(NetworkStream stream)
+		private void receiveLoop(TcpClient socket)
 		{
 			try
 			{
-				while (connected)
+				NetworkStream stream = socket.GetStream();
+				while (connected && client == socket)
 				{
 					Message message = Message.read(stream);
 					received.Enqueue(() => messageHandler.onMessage(message));
 				}
 			}
-			catch (Exception) { lost(); }
+			catch (Exception) { lost(socket); }
 		}
 
-		private void lost()
+		/// <summary>Only the current connection's loss is told; a closed earlier one is not.</summary>
+		private void lost(TcpClient socket)
 		{
 			lock (this)
 			{
-				if (!connected) return;
+				if (!connected || client != socket) return;
 				connected = false;
 			}
 			sendQueue.Clear();
-			client.Close();
+			socket.Close();
 			received.Enqueue(() => messageHandler.onDisconnected(true));
 		}
 
+		/// <summary>Closes the connection and drops what it sent that the frame has not handled.</summary>
 		public void close()
 		{
 			connected = false;
 			sendQueue.Clear();
+			Action dropped;
+			while (received.TryDequeue(out dropped)) { }
 			if (client != null) client.Close();
 		}
 

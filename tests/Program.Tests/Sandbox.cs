@@ -16,9 +16,13 @@ public abstract class Sandbox : IDisposable
         Application.persistentDataPath = folder;
         Application.platform = RuntimePlatform.LinuxPlayer;
         EngineLoop.Clear();
+        // Keys and the button that another test left down go up; the empty frame ends the events.
+        Input.SetMouseButton(0, false);
+        foreach (KeyCode key in Enum.GetValues<KeyCode>()) Input.SetKey(key, false);
+        EngineLoop.Frame(0f);
     }
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         EngineLoop.Clear();
         Directory.Delete(folder, true);

@@ -10,7 +10,7 @@ public class StartTests : Sandbox
     {
         ReleaseCacheStore.SetString("game1.server", "127.0.0.1:1");
         ReleaseCacheStore.SetString("game2.server", "127.0.0.1:1");
-        Management.tab = TabType.Archer;
+        Play.ResetGames();
         new GameObject("Management").AddComponent<Management>();
         Assert.True(Play.WaitFor("Không thể kết nối"));
         Play.Click("OK");
@@ -56,6 +56,8 @@ public class StartTests : Sandbox
         Application.platform = RuntimePlatform.Android;
         StartOffline();
         Assert.Equal(SleepTimeout.NeverSleep, UnityEngine.Screen.sleepTimeout);
+        // The policy waits while a game is still loading; Game2's failure arrives on its own.
+        for (int i = 0; i < 200 && Game2.Char.isLoadingMap; i++) { System.Threading.Thread.Sleep(10); Play.Frames(1); }
         Game1.SmallImage.drawSmallImage(new Game1.mGraphics(), 100, 0, 0, 0, 0);
         Time.realtimeSinceStartup += 20f;
         Application.RaiseLowMemory();
