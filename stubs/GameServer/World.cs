@@ -25,7 +25,7 @@ namespace GameServer
             this.viewer = viewer;
         }
 
-        public CharacterData Character { get { return d.character; } }
+        public WorldData Data { get { return d; } }
 
         static Message Reply(sbyte command, Action<myWriter> write)
         {
@@ -261,7 +261,7 @@ namespace GameServer
             int[] times = new int[d.wheel.slots.Count];
             for (int i = 0; i < count; i++) times[random.Next(times.Length)]++;
             List<ItemData> won = d.wheel.slots.Where((slot, i) => times[i] > 0).ToList();
-            int needed = SlotsNeeded(won);
+            int needed = Math.Max(1, SlotsNeeded(won));
             if (FreeSlots() < needed) return new List<Message> { Info("Hành trang cần ít nhất " + needed + " ô trống") };
             Take(key, count);
             string text = "Nhận được:";
@@ -273,10 +273,11 @@ namespace GameServer
                 text += " x" + slot.quantity * times[i] + " " + Name(slot.id) + ",";
             }
             d.wheel.points += count;
+            // The bag goes first, so the result's notice counts the keys that are left.
             return new List<Message>
             {
-                Reply(Cmd.SPIN, w => { w.writeByte(2); w.writeByte(times.Length); foreach (int t in times) w.writeInt(t); }),
-                WheelPoints(Cmd.SPIN), MyChar(), Reply(Cmd.BIG_MESSAGE, w => { w.writeShort(d.wheel.avatar); w.writeUTF(text.TrimEnd(',')); })
+                MyChar(), Reply(Cmd.SPIN, w => { w.writeByte(2); w.writeByte(times.Length); foreach (int t in times) w.writeInt(t); }),
+                WheelPoints(Cmd.SPIN), Reply(Cmd.BIG_MESSAGE, w => { w.writeShort(d.wheel.avatar); w.writeUTF(text.TrimEnd(',')); })
             };
         }
 

@@ -86,7 +86,10 @@ public class JobTests : Online
         Play.Click("Sử dụng");
         Assert.True(Play.WaitFor("Tấn công +50"));
         Assert.Equal(0, BagCount(300));
-        Assert.True(Play.Shows("Cải trang Thỏ ngọc"));
+        Play.Click("Cải trang Thỏ ngọc");
+        Play.Click("Lấy ra");
+        Assert.True(Play.Until(() => BagCount(300) == 1));
+        Assert.True(Play.Shows("Chưa có đồ đã gán"));
     }
 
     [Fact]
@@ -120,6 +123,21 @@ public class JobTests : Online
         Assert.True(Game1.Controller.isDisconnected);
         Play.Click("OK");
         Assert.False(Play.Shows("Mất kết nối"));
+    }
+
+    [Fact]
+    public void Game2TabRunsTheMenuJobsAgainstItsOwnServer()
+    {
+        Rect button = GUI.items.Last(i => i.text == "96x96").rect;
+        Play.ClickAt(button.x + 4, button.y + 4);
+        Assert.Equal(TabType.Tab1, Management.tab);
+        Assert.True(Play.WaitFor("Thợ săn"));
+        Menu("Phúc lợi");
+        Assert.True(Play.WaitFor("Nạp tích lũy"));
+        Play.Click("Nhận", true);
+        Assert.True(Play.WaitFor("Đã nhận"));
+        Assert.True(world2.Data.benefitRows[0].received);
+        Assert.False(world1.Data.benefitRows[0].received);
     }
 
     [Fact]

@@ -47,9 +47,9 @@ public abstract class Online : Sandbox
 
     public override void Dispose()
     {
-        StopServers();
         Game1.Session_ME.gI().close();
         Game2.Session_ME.gI().close();
+        StopServers();
         base.Dispose();
     }
 }
