@@ -27,7 +27,6 @@ namespace Game1
         }
 
         public void setHandler(IMessageHandler handler) { messageHandler = handler; }
-        public bool isConnected() { return connected; }
 
         /// <summary>Connects to "host:port" in the background; the handler hears onConnectOK or onConnectionFail.</summary>
         public void connect(string address)
