@@ -119,7 +119,8 @@ namespace GameServer
         /// <summary>How many empty slots these rewards need beyond the stacks they join.</summary>
         int SlotsNeeded(IEnumerable<ItemData> items)
         {
-            return items.Where(i => i.options.Count > 0 || Count(i.id) == 0).Select(i => i.options.Count > 0 ? -1 - i.id : i.id).Distinct().Count();
+            // As Give stacks: an item with options takes a slot of its own, others one slot per new id.
+            return items.Count(i => i.options.Count > 0) + items.Where(i => i.options.Count == 0 && Count(i.id) == 0).Select(i => i.id).Distinct().Count();
         }
 
         public List<Message> Handle(Message request)
