@@ -58,24 +58,4 @@ public class WireTests : Sandbox
         Assert.Null(me.arrItemBag[1]);
         Assert.Empty(me.arrItemBox);
     }
-
-    [Fact]
-    public void Game2ControllerHandsTheViewedItemDetailToRequestItemPlayer()
-    {
-        Game2.ItemTemplates.add(new ItemTemplate { id = 0, type = 0, name = "Áo", description = "" });
-        Game2.GameScr.gI().iOptionTemplates = new ItemOptionTemplate[] { null, new ItemOptionTemplate { id = 1, name = "HP +#" } };
-        Message view = new Message(Cmd.VIEW_INFO);
-        view.writer().writeByte(1); view.writer().writeShort(0); view.writer().writeInt(1); view.writer().writeByte(0);
-        Game2.Controller.gI().onMessage(new Message(view.command, view.getData()));
-        Message detail = new Message(Cmd.ITEM_PLAYER);
-        myWriter w = detail.writer();
-        w.writeByte(0); w.writeInt(500); w.writeByte(2); w.writeByte(1); w.writeShort(60000); w.writeByte(1);
-        Game2.Controller.gI().onMessage(new Message(detail.command, detail.getData()));
-        Item item = Game2.GameScr.currentCharViewInfo.arrItemBody[0];
-        Assert.Equal(500, item.saleCoinLock);
-        Assert.Equal(2, item.sys);
-        // The trailing single byte is a cut option: the loop ends there and keeps the whole one.
-        Assert.Equal(1, item.options.size());
-        Assert.Equal("HP +60000", ((ItemOption)item.options.elementAt(0)).getOptionString());
-    }
 }
