@@ -29,6 +29,10 @@ static class Host
                     Input.mousePosition = new Vector3(Float(w[2]), Screen.height - Float(w[3]), 0f);
                     if (w[1] != "move") Input.SetMouseButton(0, w[1] == "down");
                     break;
+                case "touch":
+                    Input.SetTouch(w[1] == "down" ? TouchPhase.Began : w[1] == "up" ? TouchPhase.Ended : TouchPhase.Moved,
+                        new Vector2(Float(w[2]), Screen.height - Float(w[3])));
+                    break;
                 case "wheel": Input.mouseScrollDelta = new Vector2(0f, Float(w[1])); break;
                 case "frames":
                     for (int i = int.Parse(w[1]); i > 0 && !Application.quitRequested; i--) EngineLoop.Frame(1f / 60f);

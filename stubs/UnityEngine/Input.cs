@@ -55,12 +55,27 @@ namespace UnityEngine
             mouseHeld[button] = pressed;
         }
 
-        /// <summary>Events last one frame; held state stays.</summary>
+        /// <summary>
+        /// Stand-in only: one finger goes down (Began), moves (Moved) or lifts (Ended) before the
+        /// next frame, at screen pixels from the bottom left. As on a touch device, it also drives
+        /// the pointer and the left button.
+        /// </summary>
+        public static void SetTouch(TouchPhase phase, Vector2 position)
+        {
+            touches.Clear();
+            touches.Add(new Touch { fingerId = 0, position = position, phase = phase });
+            mousePosition = new Vector3(position.x, position.y, 0f);
+            if (phase != TouchPhase.Moved) SetMouseButton(0, phase == TouchPhase.Began);
+        }
+
+        /// <summary>Events last one frame; held state stays. A held finger is Stationary until it moves, a lifted one is gone.</summary>
         internal static void EndFrame()
         {
             down.Clear(); up.Clear();
             for (int i = 0; i < 3; i++) mouseDown[i] = mouseUp[i] = false;
             mouseScrollDelta = new Vector2(0f, 0f);
+            touches.RemoveAll(t => t.phase == TouchPhase.Ended);
+            for (int i = 0; i < touches.Count; i++) { Touch t = touches[i]; t.phase = TouchPhase.Stationary; touches[i] = t; }
         }
     }
 }

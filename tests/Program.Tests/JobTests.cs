@@ -55,6 +55,26 @@ public class JobTests : Online
     }
 
     [Fact]
+    public void AndroidTouchDragOnABenefitRowScrollsItsRewardStripInBothTabs()
+    {
+        Application.platform = RuntimePlatform.Android;
+        for (int tab = 0; tab < 2; tab++)
+        {
+            Management.ChangeTab(tab);
+            Menu("Phúc lợi");
+            Assert.True(Play.WaitFor("Nạp tích lũy"));
+            // On the row's title line the mouse path only scrolls the list; the touch path classes the drag by its axis.
+            Rect title = GUI.items.First(i => i.text == "Nạp 20.000").rect;
+            float y = UnityEngine.Screen.height - (title.y + title.height / 2);
+            for (int x = 800; x >= 520; x -= 70) { Input.SetTouch(x == 800 ? TouchPhase.Began : TouchPhase.Moved, new Vector2(x, y)); Play.Frames(1); }
+            Input.SetTouch(TouchPhase.Ended, new Vector2(520, y));
+            Play.Frames(2);
+            Assert.True(Play.Shows("<") && Play.Shows("x50"));
+            Assert.True(Play.Shows("Nhận") && !Play.Shows("Đã nhận"));
+        }
+    }
+
+    [Fact]
     public void SpinFallsBackToSpareKeysAnimatesToTheWonSlotAndShowsThePopupAfter()
     {
         Menu("Vòng quay");

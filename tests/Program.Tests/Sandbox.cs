@@ -18,6 +18,7 @@ public abstract class Sandbox : IDisposable
         EngineLoop.Clear();
         // Keys and the button that another test left down go up; the empty frame ends the events.
         Input.SetMouseButton(0, false);
+        Input.touches.Clear();
         foreach (KeyCode key in Enum.GetValues<KeyCode>()) Input.SetKey(key, false);
         EngineLoop.Frame(0f);
     }
