@@ -278,7 +278,6 @@ namespace Game1 {
                 int rowCount = msg.reader().readUnsignedByte();
                 for (int r = 0; r < rowCount; r++) {
                     int received = msg.reader().readInt(); int realTab = msg.reader().readInt();
-                    if (realTab != tabId) continue;
                     msg.reader().readInt(); msg.reader().readInt();
                     string rowName = msg.reader().readUTF(); int need = msg.reader().readInt(); msg.reader().readByte(); int current = msg.reader().readInt();
                     // index is the row's position in the server's list, counting skipped rows too.
@@ -296,7 +295,8 @@ namespace Game1 {
                         if (template != null) row.rewards.Add(new Reward { item = new Item { template = template, quantity = qty, itemOption = options }, icon = template.iconID, quantity = qty, name = template.name, info = info, content = content });
                     }
                     int restoredScroll; if (previousRewardScrolls.TryGetValue(tabId + ":" + r, out restoredScroll)) row.rewardScrollX = restoredScroll;
-                    tab.rows.Add(row);
+                    // A row of another tab is read in full to keep the reader aligned, then left out.
+                    if (realTab == tabId) tab.rows.Add(row);
                 }
                 benefitTabs.Add(tab);
             }

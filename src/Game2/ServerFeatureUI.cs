@@ -423,8 +423,7 @@ namespace Game2
                 int rowCount = msg.reader().readUnsignedByte();
                 for (int i = 0; i < rowCount; i++)
                 {
-                    int received = msg.reader().readInt();
-                    if (msg.reader().readInt() != id) continue;
+                    int received = msg.reader().readInt(), realTab = msg.reader().readInt();
                     msg.reader().readInt(); msg.reader().readInt();
                     string n = msg.reader().readUTF(); int need = msg.reader().readInt(); msg.reader().readByte();
                     int cur = msg.reader().readInt(), rewardCount = msg.reader().readInt();
@@ -458,7 +457,9 @@ namespace Game2
                     }
                     int scroll;
                     if (previousRewardScroll.TryGetValue(id + ":" + i, out scroll)) row.rewardScrollX = scroll;
-                    tab.rows.Add(row);
+                    // A row of another tab is read in full so the next read stays aligned, then
+                    // left out.
+                    if (realTab == id) tab.rows.Add(row);
                 }
                 benefitTabs.Add(tab);
             }

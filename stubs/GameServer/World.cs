@@ -192,14 +192,12 @@ namespace GameServer
                 foreach (TabData tab in d.benefitTabs)
                 {
                     w.writeUTF(tab.name); w.writeInt(0); w.writeInt(tab.id); w.writeUTF(tab.info); w.writeInt(0); w.writeUTF("");
-                    // Every tab carries the whole row list, so a row's place is its claim index; a row of
-                    // another tab is only its received flag and tab id.
+                    // Every tab carries the whole row list, so a row's place is its claim index; the client
+                    // keeps the rows whose tab id is this tab's.
                     w.writeByte(d.benefitRows.Count);
                     foreach (RowData row in d.benefitRows)
                     {
-                        w.writeInt(row.received ? 1 : 0); w.writeInt(row.tab);
-                        if (row.tab != tab.id) continue;
-                        w.writeInt(0); w.writeInt(0);
+                        w.writeInt(row.received ? 1 : 0); w.writeInt(row.tab); w.writeInt(0); w.writeInt(0);
                         w.writeUTF(row.name); w.writeInt(row.need); w.writeByte(0); w.writeInt(row.current);
                         w.writeInt(row.rewards.Count);
                         foreach (ItemData reward in row.rewards) WriteReward(w, reward, row.info);

@@ -52,6 +52,12 @@ public class JobTests : Online
         Assert.Equal(55, BagCount(457));
         Play.Click("Đăng nhập");
         Assert.True(Play.Shows("Đăng nhập 7 ngày"));
+        // The second tab reads the same reply, rows of other tabs included.
+        Management.ChangeTab(1);
+        Menu("Phúc lợi");
+        Assert.True(Play.WaitFor("Nạp tích lũy"));
+        Play.Click("Đăng nhập");
+        Assert.True(Play.Shows("Đăng nhập 7 ngày") && !Play.Shows("Nạp 20.000"));
     }
 
     [Fact]
