@@ -206,8 +206,9 @@ public sealed class MurimPreview : MonoBehaviour
             Rect r = new Rect(x - size * 0.5f, ground - jump - size * feet, size, size);
             Matrix4x4 oldMatrix = GUI.matrix;
             // Mirroring about the feet point flips the sprite to face left without moving it; the
-            // saved matrix is restored after drawing.
-            if (!right) GUIUtility.ScaleAroundPivot(new Vector2(-1f, 1f), new Vector2(x, ground - jump));
+            // pivot is taken to screen space through the canvas scale, and the saved matrix is
+            // restored after drawing.
+            if (!right) GUIUtility.ScaleAroundPivot(new Vector2(-1f, 1f), GUI.matrix.MultiplyPoint3x4(new Vector3(x, ground - jump, 0f)));
             // GUI texture coordinates start at the bottom, so row 0 (the top row) maps to v from 1
             // - 1/rows to 1.
             GUI.DrawTextureWithTexCoords(r, active,

@@ -15,6 +15,7 @@ public abstract class Sandbox : IDisposable
         Directory.CreateDirectory(folder);
         Application.persistentDataPath = folder;
         Application.platform = RuntimePlatform.LinuxPlayer;
+        UnityEngine.Screen.width = 1280; UnityEngine.Screen.height = 720;
         EngineLoop.Clear();
         // Keys and the button that another test left down go up; the empty frame ends the events.
         Input.SetMouseButton(0, false);

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -70,7 +71,7 @@ public class StartTests : Sandbox
     [Fact]
     public void PreviewRoomJumpsThroughItsPosesAndSwitchesFaction()
     {
-        new GameObject("MurimPreview").AddComponent<MurimPreview>();
+        MurimPreview preview = new GameObject("MurimPreview").AddComponent<MurimPreview>();
         Play.Frames(1);
         Play.Tap(KeyCode.Space);
         string seen = "";
@@ -81,6 +82,12 @@ public class StartTests : Sandbox
         Assert.EndsWith("Đang xem: Đứng|", seen);
         Play.Tap(KeyCode.F3);
         Assert.True(Play.Shows("MURIM • Tà Đạo"));
+        // Facing left on a wider screen, the mirrored sprite stays centred on the character.
+        UnityEngine.Screen.width = 1920;
+        Play.Tap(KeyCode.A);
+        Rect sprite = GUI.items.Last(i => i.kind == "Texture").rect;
+        float x = (float)typeof(MurimPreview).GetField("x", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(preview);
+        Assert.Equal(x * 1.5f, sprite.x + sprite.width / 2, 1f);
     }
 
     [Fact]
