@@ -38,7 +38,7 @@ namespace Game1 {
         static int nativeStartBenefitScroll, nativeStartTabScroll, nativeStartRewardScroll;
         static readonly PcMenuSafety menuSafety = new PcMenuSafety();
 
-        class Reward { public Item item; public short icon; public int quantity; public string name, info, content; }
+        class Reward { public Item item; public short icon; public int quantity, index; public string name, info, content; }
         class Benefit {
             public int index, tab, need, current, received, rewardScrollX;
             public string name;
@@ -398,7 +398,7 @@ namespace Game1 {
             }
             if (!GameCanvas.isPointerClick) return;
             if (GameCanvas.isPointerHoldIn(px + w - 31, py + 6, 23, 23)) { benefitOpen = false; }
-            else if (!benefitLoading && benefitTabs.Count > 0) {
+            else if (!benefitLoading && benefitTabs.Count > 0 && GameCanvas.py >= top && GameCanvas.py < top + viewH) {
                 BenefitTab tab = benefitTabs[selectedBenefitTab];
                 for (int i = 0; i < tab.rows.Count; i++) {
                     int rowY = top + i * 58 - benefitScrollY;
@@ -529,6 +529,7 @@ namespace Game1 {
             if (spinPending && mSystem.currentTimeMillis() - spinRequestedAt > 10000) {
                 spinPending = false; spinLoading = true;
                 spinNotice = "Chưa nhận được kết quả. Hãy mở lại vòng quay để kiểm tra trước khi quay tiếp.";
+                ShowDelayedSpinMessage();
             }
             if (FeaturePanels.HasRewardDetail()) { FeaturePanels.UpdateRewardDetail(); return; }
             // The light advances one slot per step. Steps start 45 ms apart; after 850 ms each
@@ -725,8 +726,9 @@ namespace Game1 {
                     int optionCount = msg.reader().readUnsignedByte(); ItemOption[] options = new ItemOption[optionCount];
                     for (int o = 0; o < optionCount; o++) { int id = msg.reader().readUnsignedByte(), param = msg.reader().readInt(); options[o] = new ItemOption(id, param); }
                     ItemTemplate template = ItemTemplates.get(itemId);
-                    // Slots with no known template are dropped, so later slots move up one place.
-                    if (template != null) spinItems.Add(new Reward { item = new Item { template = template, quantity = qty, itemOption = options }, icon = template.iconID, quantity = qty, name = template.name, info = info, content = content });
+                    // Slots with no known template are dropped, so later slots move up one place;
+                    // index keeps the server's place, which a spin result counts in.
+                    if (template != null) spinItems.Add(new Reward { item = new Item { template = template, quantity = qty, itemOption = options }, icon = template.iconID, quantity = qty, name = template.name, info = info, content = content, index = i });
                 }
             } else if (type == 1) {
                 spinPoints = msg.reader().readInt(); milestones.Clear();
@@ -743,20 +745,22 @@ namespace Game1 {
                     milestones.Add(new Milestone { item = template != null ? new Item { template = template, quantity = qty, itemOption = options } : null, info = info, content = content, index = i, need = need, received = received, icon = template != null ? template.iconID : (short)-1, quantity = qty, name = template != null ? template.name : "Item " + itemId });
                 }
             } else {
-                // Each slot reports how many times it was received in the last spin. The first
-                // slot with a nonzero count becomes the target.
+                // Each server slot reports how many times it was received in the last spin. The
+                // first slot with a nonzero count becomes the target, at its place on the wheel.
                 int count = msg.reader().readUnsignedByte(); spinTarget = -1;
                 for (int i = 0; i < count; i++) {
                     int receivedTimes = msg.reader().readInt();
-                    if (receivedTimes != 0 && spinTarget < 0) spinTarget = i;
+                    if (receivedTimes != 0 && spinTarget < 0) spinTarget = spinItems.FindIndex(slot => slot.index == i);
                 }
             }
             // Only a type-2 reply that arrives while a spin is pending starts the animation. If no
-            // slot was won, pending is cleared and nothing animates.
+            // slot was won, pending is cleared, nothing animates and a held-back reward message
+            // shows at once.
             if (type == 2 && spinPending) {
                 spinPending = false;
                 // The notice reports keys left from the bag count at this moment.
                 if (spinTarget >= 0) { spinAnimating = true; spinDelay = 45; spinHighlight = 0; spinStartedAt = spinLastStep = mSystem.currentTimeMillis(); spinNotice = "Đã dùng " + spinRequestedCount + " chìa, còn lại " + SpinKeyCount(spinPendingKeyId) + " chìa."; GameScr.info1.addInfo(spinNotice, 0); }
+                else ShowDelayedSpinMessage();
             }
             spinLoading = false;
             // Keeps the panel open after any reply while it is showing.

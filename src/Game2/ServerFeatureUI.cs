@@ -11,6 +11,8 @@ namespace Game2
             public Item item;
             public short icon;
             public int quantity;
+            // A wheel slot's place in the server's list, which a spin result counts in.
+            public int index;
             public string name;
             public string info;
             public string content;
@@ -636,7 +638,7 @@ namespace Game2
             // tabs, or outside both lists.
             if (!GameCanvas.isPointerClick) return;
             if (GameCanvas.isPointerHoldIn(x + bw - 31, y + 6, 23, 23)) benefitOpen = false;
-            else if (!benefitLoading && benefitTabs.Count > 0)
+            else if (!benefitLoading && benefitTabs.Count > 0 && GameCanvas.py >= top && GameCanvas.py < top + viewH)
             {
                 BenefitTab tab = benefitTabs[selectedBenefitTab];
                 for (int i = 0; i < tab.rows.Count; i++)
@@ -790,6 +792,7 @@ namespace Game2
             {
                 spinPending = false; spinLoading = true;
                 spinNotice = "Chưa nhận được kết quả. Hãy mở lại vòng quay để kiểm tra trước khi quay tiếp.";
+                ShowDelayedSpinMessage();
             }
             if (FeaturePanels.HasRewardDetail()) { FeaturePanels.UpdateRewardDetail(); return; }
             if (spinAnimating)
@@ -1043,7 +1046,7 @@ namespace Game2
                     ItemOption[] options = new ItemOption[optionCount];
                     for (int o = 0; o < optionCount; o++) options[o] = new ItemOption(msg.reader().readUnsignedByte(), msg.reader().readInt());
                     ItemTemplate template = ItemTemplates.get(icon);
-                    if (template != null) spinItems.Add(new Reward { item = new Item { template = template, quantity = q, itemOption = options }, icon = template.iconID, quantity = q, name = template.name, info = info, content = content });
+                    if (template != null) spinItems.Add(new Reward { item = new Item { template = template, quantity = q, itemOption = options }, icon = template.iconID, quantity = q, name = template.name, info = info, content = content, index = i });
                 }
             }
             else if (type == 1)
@@ -1069,16 +1072,17 @@ namespace Game2
             else
             {
                 // Any other type is a spin result. The first entry with a nonzero id becomes the
-                // winning slot.
+                // winning slot, found among the kept slots by its server place.
                 int count = msg.reader().readUnsignedByte(); spinTarget = -1;
                 for (int i = 0; i < count; i++)
                 {
                     int id = msg.reader().readInt();
-                    if (id != 0 && spinTarget < 0) spinTarget = i;
+                    if (id != 0 && spinTarget < 0) spinTarget = spinItems.FindIndex(slot => slot.index == i);
                 }
             }
             // Only a result that answers a pending spin starts the animation. A result with no
-            // nonzero entry ends the pending state without animating.
+            // nonzero entry ends the pending state without animating and shows a held-back reward
+            // message at once.
             if (type == 2 && spinPending)
             {
                 spinPending = false;
@@ -1089,6 +1093,7 @@ namespace Game2
                     spinNotice = "Đã dùng " + spinRequestedCount + " chìa, còn lại " + SpinKeyCount(spinPendingKeyId) + " chìa.";
                     GameScr.info1.addInfo(spinNotice, 0);
                 }
+                else ShowDelayedSpinMessage();
             }
             // Any reply clears loading, including the loading state set by the timeout.
             spinLoading = false;
