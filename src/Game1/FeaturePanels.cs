@@ -41,20 +41,6 @@ namespace Game1
         }
 
         /// <summary>
-        /// This nested Math hides System.Math inside FeaturePanels, so every Math call here
-        /// resolves to these wrappers and this PI.
-        /// </summary>
-        private static class Math
-        {
-            public const double PI = 3.141592653589793;
-            public static int Max(int a, int b) { return System.Math.Max(a, b); }
-            public static int Min(int a, int b) { return System.Math.Min(a, b); }
-            public static int Abs(int a) { return System.Math.Abs(a); }
-            public static double Cos(double a) { return System.Math.Cos(a); }
-            public static double Sin(double a) { return System.Math.Sin(a); }
-        }
-
-        /// <summary>
         /// panel selects the overlay: 0 none, 1 inventory, 2 news, 4 collection, 5 gems, 6 auto
         /// menu, 7 dice. tab, selected and scroll are shared by whichever panel is open.
         /// </summary>
@@ -553,7 +539,7 @@ namespace Game1
         /// The server gives seconds left at predictionUpdated; whole elapsed seconds are subtracted
         /// and the result is clamped at 0. Example: 30 s received 12.5 s ago shows 18.
         /// </summary>
-        private static long PredictionRemaining() { return System.Math.Max(0L,predictionSeconds-(mSystem.currentTimeMillis()-predictionUpdated)/1000); }
+        private static long PredictionRemaining() { return Math.Max(0L,predictionSeconds-(mSystem.currentTimeMillis()-predictionUpdated)/1000); }
         private static string[] PredictionChatLines(int width)
         { string text = predictionNotice; foreach (string message in predictionChat) text += "\n" + message; return mFont.tahoma_7.splitFontArray(text, width); }
         private static void UpdatePrediction(int x, int y, int w, int h)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Math = System.Math;
 
 namespace Game2
 { 
@@ -355,7 +354,7 @@ namespace Game2
 				// This width must equal the one PaintPrediction passes (85% of the same chat
 				// width, at least 20). PredictionCachedChat keeps only one width, so differing
 				// values would re-wrap on every call.
-				content = PredictionCachedChat((int)System.Math.Max(20, sw * 85 / 100)).Length * PredictionChatStep(h);
+				content = PredictionCachedChat(Math.Max(20, sw * 85 / 100)).Length * PredictionChatStep(h);
 			}
 			else
 			{
@@ -1966,7 +1965,7 @@ namespace Game2
 			if (predictionGoldSupported) { long own = predictionCurrency == 1 ? predictionGoldOwnLarge + predictionGoldOwnSmall : predictionSilverOwnLarge + predictionSilverOwnSmall; PredictionText(g, "Có: " + Res.formatNumber(PredictionCurrencyBalance()) + " " + PredictionCurrencyName() + "  |  Đã cược: " + Res.formatNumber(own) + "  |  Lãi cơ bản: " + (predictionCurrency == 1 ? predictionGoldRate : predictionSilverRate) + "%" + (predictionPendingRewards > 0 ? "  |  Quà chờ: " + predictionPendingRewards : ""), x, y, w, h, 490, 638, 1090, 36, 21, 0xFFE193, false, TextAnchor.MiddleRight); }
 			PredictionText(g, "TRÒ CHUYỆN", x, y, w, h, 45, 635, 350, 43, 28, 0xFFE193, true, TextAnchor.MiddleLeft);
 			int chatTop = y + (int)(688 * h / PredictionDesignH), chatW = (int)(1515 * w / PredictionDesignW), chatH = (int)(109 * h / PredictionDesignH), step = PredictionChatStep(h);
-			var chatLines = PredictionCachedChat((int)Math.Max(20, chatW * 85 / 100));
+			var chatLines = PredictionCachedChat(Math.Max(20, chatW * 85 / 100));
 			// Inside BeginGroup, the group's top-left is the origin. Passing minus the translation
 			// as x/y cancels the offset PredictionRect adds, and converting the line offset back
 			// to design units makes PredictionRect yield (i*step - scroll)*zoom. For example, line
