@@ -160,17 +160,17 @@ namespace Game1
         public static void RequestCollection()
         {
             Open(4); collectionLoaded = false; collectionInfo = false; collectionLeftScroll = 0; collectionLeftDragging = false;
-            Send(109, writer => writer.writeByte(0));
+            Send(Cmd.COLLECTION, writer => writer.writeByte(0));
         }
         public static void RequestGem()
         {
             // The gem panel starts with the first gem selected, not -1.
-            Open(5); selected = 0; Send(108, writer => { writer.writeByte(0); writer.writeByte(0); });
+            Open(5); selected = 0; Send(Cmd.GEM, writer => { writer.writeByte(0); writer.writeByte(0); });
         }
         public static void RequestPrediction()
         {
             Open(7); predictionCurrency = 0; predictionGoldSupported = false; predictionLoading = true; predictionNextRefresh = mSystem.currentTimeMillis() + 2000;
-            Send(111, writer => writer.writeByte(0));
+            Send(Cmd.PREDICTION, writer => writer.writeByte(0));
         }
         /// <summary>
         /// 86 % of the canvas, at least 330. Example: a 500-pixel canvas gives 430; a 300-pixel one
@@ -214,7 +214,7 @@ namespace Game1
             if (panel == 7 && mSystem.currentTimeMillis() >= predictionNextRefresh)
             {
                 predictionNextRefresh = mSystem.currentTimeMillis() + 2000;
-                Send(111, writer => writer.writeByte(0));
+                Send(Cmd.PREDICTION, writer => writer.writeByte(0));
             }
             // An open item detail takes all input. The inventory info pane, news body and
             // collection list then each get the pointer before the shared scroll area, and each
@@ -549,15 +549,15 @@ namespace Game1
             // "Nhỏ".
             if (PredictionHit(x,y,w,h,35,834,375,85)) { string text="Lịch sử (cũ → mới):"; foreach (int item in predictionHistory) text+=" "+(item==0?"Lớn":"Nhỏ"); GameCanvas.startOKDlg(text); return; }
             if (PredictionHit(x,y,w,h,435,834,385,85)) { GameCanvas.startOKDlg("HƯỚNG DẪN DỰ ĐOÁN\nCộng điểm của 3 viên xúc xắc.\nNHỎ: tổng từ 3 đến 10.\nLỚN: tổng từ 11 đến 18.\nBa số giống nhau vẫn tính theo tổng.\nChọn Đặt Lớn hoặc Đặt Nhỏ, nhập số " + PredictionCurrencyName() + " và xác nhận ở bảng server.\nChỉ đặt khi phiên còn thời gian; đang lắc thì chờ kết quả.\nXúc xắc chạy là animation; số dừng là kết quả server.\nLịch sử: L = Lớn, N = Nhỏ (cũ đến mới)."); return; }
-            if (PredictionHit(x,y,w,h,840,834,385,85)) { Send(111, writer => writer.writeByte(3)); return; }
-            if (PredictionHit(x,y,w,h,1245,834,375,85)) { Send(111, writer => writer.writeByte(0)); return; }
+            if (PredictionHit(x,y,w,h,840,834,385,85)) { Send(Cmd.PREDICTION, writer => writer.writeByte(3)); return; }
+            if (PredictionHit(x,y,w,h,1245,834,375,85)) { Send(Cmd.PREDICTION, writer => writer.writeByte(0)); return; }
             // 1 is the large side and 2 the small side; a hit on neither ends the click here.
             int action = PredictionHit(x,y,w,h,70,395,475,95) ? 1 : PredictionHit(x,y,w,h,1110,395,480,95) ? 2 : 0;
             if (action == 0) return;
             // This is the same condition as the "actionable" flag in PaintPrediction, so the wager
             // buttons only send when they are drawn as enabled.
             if (predictionLoading || !predictionEnabled || predictionRolling || PredictionRemaining()==0) { GameCanvas.startOKDlg("Hiện chưa thể đặt dự đoán. Hãy chờ phiên tiếp theo."); return; }
-            Send(111, writer => writer.writeByte((sbyte)PredictionWagerAction(action)));
+            Send(Cmd.PREDICTION, writer => writer.writeByte((sbyte)PredictionWagerAction(action)));
         }
         public static void ReadPrediction(Message msg)
         {
@@ -597,7 +597,7 @@ namespace Game1
         private static void UpdateLab(int x, int y, int w, int h)
         {
             if (InScrollView(x,y,w,h)) for (int i=0;i<recipes.Count;i++) if (Hit(x+10,y+48+i*31-scroll,Math.Max(110,w/3)-16,27)) { selected=i; break; }
-            if (selected >= 0 && selected < recipes.Count && Hit(x+w-103,y+h-35,86,24)) { int slot=0; Send(110, writer => { writer.writeByte(2); writer.writeInt(slot); writer.writeInt(selected); }); }
+            if (selected >= 0 && selected < recipes.Count && Hit(x+w-103,y+h-35,86,24)) { int slot=0; Send(Cmd.LABORATORY, writer => { writer.writeByte(2); writer.writeInt(slot); writer.writeInt(selected); }); }
         }
         private static Entry CollectionRule(int category, int id)
         { foreach (Entry entry in collectionCatalog[category]) if (entry.id == id) return entry; return null; }
@@ -687,13 +687,13 @@ namespace Game1
             int left=w*38/100;
             // Tab i asks for category i+1, which ReadCollection stores in collection[i].
             for (int i = 0; i < 5; i++)
-                if (Hit(x + left + 4 + i * ((w - left - 14) / 5), y + 38, (w - left - 14) / 5 - 2, 22)) { tab=i; selected=-1; scroll=0; collectionLeftScroll=0; Send(109, writer => writer.writeByte((sbyte)(tab+1))); return; }
+                if (Hit(x + left + 4 + i * ((w - left - 14) / 5), y + 38, (w - left - 14) / 5 - 2, 22)) { tab=i; selected=-1; scroll=0; collectionLeftScroll=0; Send(Cmd.COLLECTION, writer => writer.writeByte((sbyte)(tab+1))); return; }
             int leftBody=left-22;
             if (Hit(x+10,y+32,leftBody/2-2,20)) { collectionInfo=false; collectionLeftScroll=0; return; }
             if (Hit(x+12+leftBody/2,y+32,leftBody/2-2,20)) { collectionInfo=true; collectionLeftScroll=0; return; }
             // collectionActive is not changed here; the shown code only sets it from an action 0
             // reply.
-            if (Hit(x + w - 104, y + 7, 62, 22)) { bool next=!collectionActive; Send(109, writer => { writer.writeByte(6); writer.writeByte(3); writer.writeByte(next ? (sbyte)1 : (sbyte)0); writer.writeInt(0); }); return; }
+            if (Hit(x + w - 104, y + 7, 62, 22)) { bool next=!collectionActive; Send(Cmd.COLLECTION, writer => { writer.writeByte(6); writer.writeByte(3); writer.writeByte(next ? (sbyte)1 : (sbyte)0); writer.writeInt(0); }); return; }
             if (!collectionInfo && Hit(x+10,y+57,left-22,h-70)) { int index=(GameCanvas.py-y-57+collectionLeftScroll)/46; if(index>=0 && index<collection[tab].Count) OpenCollectionDetail(tab,collection[tab][index].id,true); return; }
             List<Item> bag = CollectionBag();
             int sx=x+left+6,sy=y+65,step=Math.Max(3,(w-left-20)/42);
@@ -706,9 +706,9 @@ namespace Game1
             // 51° clockwise from the top.
             for (int i=0;i<gems.Count && i<7;i++)
             { double a=-Math.PI/2+i*Math.PI*2/7; int gx=cx+(int)(Math.Cos(a)*r),gy=cy+(int)(Math.Sin(a)*r); if (Hit(gx-20,gy-20,40,40)) { selected=i; scroll=0; break; } }
-            if (Hit(x+w-112,y+h-35,94,24) && selected>=0 && selected<gems.Count) { int gem=selected; Send(108, writer => { writer.writeByte(3); writer.writeByte((sbyte)gem); }); }
+            if (Hit(x+w-112,y+h-35,94,24) && selected>=0 && selected<gems.Count) { int gem=selected; Send(Cmd.GEM, writer => { writer.writeByte(3); writer.writeByte((sbyte)gem); }); }
             // The gem switch flips locally before the request is sent.
-            if (Hit(x+12,y+h-35,48,22)) { gemActive=!gemActive; Send(108, writer => { writer.writeByte(2); writer.writeByte(gemActive ? (sbyte)1 : (sbyte)0); }); }
+            if (Hit(x+12,y+h-35,48,22)) { gemActive=!gemActive; Send(Cmd.GEM, writer => { writer.writeByte(2); writer.writeByte(gemActive ? (sbyte)1 : (sbyte)0); }); }
         }
         private static void Frame(mGraphics g, string title, int x, int y, int w, int h, int color)
         {
@@ -877,7 +877,7 @@ namespace Game1
                     if (!stored && Char.myCharz().arrItemBag!=null) foreach (Item item in Char.myCharz().arrItemBag) if (item!=null && item.template!=null && item.template.id==id && item.quantity>0 && CollectionRule(category,id)!=null && !CollectionHas(category,id)) { canCollect=true; break; }
                     // Action 6 carries the stored flag (1 to take out, 0 to put in), the category
                     // and the template id. The dialog closes whether or not anything was sent.
-                    if (canCollect) Send(109, writer => { writer.writeByte(6); writer.writeByte(stored ? (sbyte)1 : (sbyte)0); writer.writeByte((sbyte)category); writer.writeInt(id); });
+                    if (canCollect) Send(Cmd.COLLECTION, writer => { writer.writeByte(6); writer.writeByte(stored ? (sbyte)1 : (sbyte)0); writer.writeByte((sbyte)category); writer.writeInt(id); });
                     detailItem=null;
                 }
                 if (GameCanvas.isPointerClick && !dragged && Hit(x+w-28,y+5,22,22)) detailItem=null;
@@ -1075,7 +1075,7 @@ namespace Game1
                     LabRecipe recipe=new LabRecipe{id=msg.reader().readInt(),tab=msg.reader().readUTF(),name=msg.reader().readUTF(),time=msg.reader().readUTF(),reward=msg.reader().readInt(),info=msg.reader().readUTF()}; msg.reader().readByte();
                     int materials=msg.reader().readUnsignedByte(); for(int j=0;j<materials;j++) recipe.materials.Add(new Entry{id=msg.reader().readInt(),value=msg.reader().readInt()}); recipes.Add(recipe);
                 }
-                Send(110, writer => writer.writeByte(1)); return;
+                Send(Cmd.LABORATORY, writer => writer.writeByte(1)); return;
             }
             if (action==1)
             {
@@ -1109,7 +1109,7 @@ namespace Game1
                 collectionLoaded=true;
                 // After the catalog arrives, the contents of all five categories are requested.
                 // Send writes at once, so each request carries its own category.
-                for (int i = 1; i <= 5; i++) { int category = i; Send(109, writer => writer.writeByte((sbyte)category)); }
+                for (int i = 1; i <= 5; i++) { int category = i; Send(Cmd.COLLECTION, writer => writer.writeByte((sbyte)category)); }
                 return;
             }
             if (action>=1 && action<=5)
@@ -1142,7 +1142,7 @@ namespace Game1
                     for(int j=0;j<levels;j++) gem.tiers.Add(new GemTier{level=msg.reader().readInt(),item=msg.reader().readInt(),amount=msg.reader().readInt(),option=msg.reader().readInt(),param=msg.reader().readInt()});
                     gems.Add(gem);
                 }
-                Send(108, writer => { writer.writeByte(1); writer.writeByte(0); }); return;
+                Send(Cmd.GEM, writer => { writer.writeByte(1); writer.writeByte(0); }); return;
             }
             if (action==1)
             {

@@ -223,10 +223,10 @@ namespace Game1 {
             }
         }
 
-        public static void RequestNews() { newsRequestedByUser = true; Send(104); }
+        public static void RequestNews() { newsRequestedByUser = true; Send(Cmd.NEWS); }
         public static void RequestLaboratory() { }
-        public static void RequestCollection() { Send(109, w => w.writeByte(0)); }
-        public static void RequestGemInlay() { Send(108, w => { w.writeByte(0); w.writeByte(0); }); }
+        public static void RequestCollection() { Send(Cmd.COLLECTION, w => w.writeByte(0)); }
+        public static void RequestGemInlay() { Send(Cmd.GEM, w => { w.writeByte(0); w.writeByte(0); }); }
 
         public static void ReadNews(Message msg) {
             // A status byte other than 1 leaves the current list in place.
@@ -250,9 +250,9 @@ namespace Game1 {
             // The flag makes the reply open the panel and report the count, instead of being
             // treated as a refresh.
             benefitRequestedByUser = true; benefitOpen = true; benefitLoading = true;
-            GameScr.info1.addInfo("Đang tải Phúc lợi...", 0); Send(103);
+            GameScr.info1.addInfo("Đang tải Phúc lợi...", 0); Send(Cmd.BENEFIT);
         }
-        public static void RequestSpin() { FeaturePanels.Close(); mainMenuOpen = false; benefitOpen = false; spinOpen = true; spinLoading = true; spinNotice = ""; Send(106); GameCanvas.clearAllPointerEvent(); }
+        public static void RequestSpin() { FeaturePanels.Close(); mainMenuOpen = false; benefitOpen = false; spinOpen = true; spinLoading = true; spinNotice = ""; Send(Cmd.SPIN_OPEN); GameCanvas.clearAllPointerEvent(); }
         public static void ReadBenefits(Message msg) {
             // Any read failure ends the loading state, so the panel does not stay on the loading
             // text.
@@ -479,7 +479,7 @@ namespace Game1 {
             if (tab.rows.Count == 0) mFont.tahoma_7_white.drawString(g, "Chưa có phần thưởng trong mục này", listX + listW / 2, py + h / 2, mFont.CENTER);
             FeaturePanels.PaintRewardDetail(g);
         }
-        public static void ClaimBenefit(int index) { Send(105, w => w.writeInt(index)); }
+        public static void ClaimBenefit(int index) { Send(Cmd.BENEFIT_CLAIM, w => w.writeInt(index)); }
         public static bool IsSpinOpen() { return spinOpen; }
         /// <summary>
         /// Adds up every bag stack with this template id, since keys may be split over several
@@ -780,12 +780,12 @@ namespace Game1 {
             spinTarget = -1; delayedSpinMessage = null; delayedSpinAvatar = -1;
             if (keyCount < count) { spinNotice = "Bạn không đủ chìa khóa, cần " + count + " chìa, hiện có: " + keyCount + " chìa."; GameScr.info1.addInfo(spinNotice, 0); return; }
             spinPending = true; spinRequestedCount = count; spinPendingKeyId = keyToSend; spinRequestedAt = mSystem.currentTimeMillis(); spinNotice = "Đang xác nhận lượt quay...";
-            Send(107, w => { w.writeByte(1); w.writeInt(count); });
+            Send(Cmd.SPIN, w => { w.writeByte(1); w.writeInt(count); });
         }
         /// <summary>
         /// Uses the same command as Spin; the leading byte selects a milestone claim (0) instead of
         /// a spin (1).
         /// </summary>
-        public static void ClaimMilestone(int index) { Send(107, w => { w.writeByte(0); w.writeInt(index); }); }
+        public static void ClaimMilestone(int index) { Send(Cmd.SPIN, w => { w.writeByte(0); w.writeInt(index); }); }
     }
 }

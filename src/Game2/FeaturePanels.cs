@@ -255,7 +255,7 @@ namespace Game2
 			collectionInfo = false;
 			collectionLeftScroll = 0;
 			collectionLeftDragging = false;
-			Send(109, w => w.writeByte(0));
+			Send(Cmd.COLLECTION, w => w.writeByte(0));
 		}
 
 		public static void RequestGem()
@@ -263,7 +263,7 @@ namespace Game2
 			Open(5);
 			// As in OpenNews, this runs after Open, which would otherwise leave selected at -1.
 			selected = 0;
-			Send(108, w => { w.writeByte(0); w.writeByte(0); });
+			Send(Cmd.GEM, w => { w.writeByte(0); w.writeByte(0); });
 		}
 
 		public static void RequestPrediction()
@@ -275,7 +275,7 @@ namespace Game2
 			// The first automatic poll waits 2 s after the initial request so the two do not go
 			// out back to back.
 			predictionNextRefresh = mSystem.currentTimeMillis() + 2000L;
-			Send(111, w => w.writeByte(0));
+			Send(Cmd.PREDICTION, w => w.writeByte(0));
 		}
 
 		private static int W()
@@ -376,7 +376,7 @@ namespace Game2
 			}
 			// This poll sits before the detail check so the table keeps refreshing every 2,000 ms
 			// even while an item detail covers it.
-			if (panel == 7 && mSystem.currentTimeMillis() >= predictionNextRefresh) { predictionNextRefresh = mSystem.currentTimeMillis() + 2000L; Send(111, w => w.writeByte(0)); }
+			if (panel == 7 && mSystem.currentTimeMillis() >= predictionNextRefresh) { predictionNextRefresh = mSystem.currentTimeMillis() + 2000L; Send(Cmd.PREDICTION, w => w.writeByte(0)); }
 			// While a detail is open it takes all input and the panel below ignores it.
 			if (detailItem != null)
 			{
@@ -810,8 +810,8 @@ namespace Game2
 			if (UpdatePredictionCurrencyTabs(x, y, w, h)) return;
 			if (PredictionHit(x, y, w, h, 35f, 834f, 375f, 85f)) { string history = "Lịch sử (cũ → mới):"; foreach (var value in predictionHistory) history += " " + (value == 0 ? "Lớn" : "Nhỏ"); GameCanvas.startOKDlg(history); return; }
 			if (PredictionHit(x, y, w, h, 435f, 834f, 385f, 85f)) { GameCanvas.startOKDlg("HƯỚNG DẪN DỰ ĐOÁN\nCộng điểm của 3 viên xúc xắc.\nNHỎ: tổng từ 3 đến 10.\nLỚN: tổng từ 11 đến 18.\nBa số giống nhau vẫn tính theo tổng.\nChọn Đặt Lớn hoặc Đặt Nhỏ, nhập số " + PredictionCurrencyName() + " và xác nhận ở bảng server.\nChỉ đặt khi phiên còn thời gian; đang lắc thì chờ kết quả.\nXúc xắc chạy là animation; số dừng là kết quả server.\nLịch sử: L = Lớn, N = Nhỏ (cũ đến mới)."); return; }
-			if (PredictionHit(x, y, w, h, 840f, 834f, 385f, 85f)) { Send(111, q => q.writeByte(3)); return; }
-			if (PredictionHit(x, y, w, h, 1245f, 834f, 375f, 85f)) { Send(111, q => q.writeByte(0)); return; }
+			if (PredictionHit(x, y, w, h, 840f, 834f, 385f, 85f)) { Send(Cmd.PREDICTION, q => q.writeByte(3)); return; }
+			if (PredictionHit(x, y, w, h, 1245f, 834f, 375f, 85f)) { Send(Cmd.PREDICTION, q => q.writeByte(0)); return; }
 			// 1 is the left button (labelled LỚN) and 2 is the right one (NHỎ). Anything else
 			// falls through without sending.
 			int action = PredictionHit(x, y, w, h, 70f, 395f, 475f, 95f) ? 1 : PredictionHit(x, y, w, h, 1110f, 395f, 480f, 95f) ? 2 : 0;
@@ -819,7 +819,7 @@ namespace Game2
 			// This is the same condition PaintPrediction uses to light the bet buttons. When it is
 			// false the tap only shows a message and nothing is sent.
 			if (predictionLoading || !predictionEnabled || predictionRolling || PredictionRemaining() == 0L) { GameCanvas.startOKDlg("Hiện chưa thể đặt dự đoán. Hãy chờ phiên tiếp theo."); return; }
-			Send(111, q => q.writeByte((sbyte)PredictionWagerAction(action)));
+			Send(Cmd.PREDICTION, q => q.writeByte((sbyte)PredictionWagerAction(action)));
 		}
 
 		public static void ReadPrediction(Message msg)
@@ -861,7 +861,7 @@ namespace Game2
 			if (selected >= 0 && selected < recipes.Count && Hit(x + w - 103, y + h - 35, 86, 24))
 			{
 				int slot = 0;
-				Send(110, q =>
+				Send(Cmd.LABORATORY, q =>
 				{
 					q.writeByte(2);
 					q.writeInt(slot);
@@ -982,7 +982,7 @@ namespace Game2
 				scroll = 0;
 				collectionLeftScroll = 0;
 				// Tab i asks for category i + 1, which the reply stores in collection[i].
-				Send(109, q => q.writeByte((sbyte)(tab + 1)));
+				Send(Cmd.COLLECTION, q => q.writeByte((sbyte)(tab + 1)));
 				return;
 			}
 			int leftButtonW = left - 22;
@@ -990,7 +990,7 @@ namespace Game2
 			if (Hit(x + 12 + leftButtonW / 2, y + 32, leftButtonW / 2 - 2, 20)) { collectionInfo = true; collectionLeftScroll = 0; return; }
 			// Only the requested state is sent. collectionActive changes only when a command 0
 			// reply arrives.
-			if (Hit(x + w - 104, y + 7, 62, 22)) { bool next = !collectionActive; Send(109, q => { q.writeByte(6); q.writeByte(3); q.writeByte((sbyte)(next ? 1 : 0)); q.writeInt(0); }); return; }
+			if (Hit(x + w - 104, y + 7, 62, 22)) { bool next = !collectionActive; Send(Cmd.COLLECTION, q => { q.writeByte(6); q.writeByte(3); q.writeByte((sbyte)(next ? 1 : 0)); q.writeInt(0); }); return; }
 			if (!collectionInfo && Hit(x + 10, y + 57, left - 22, h - 70))
 			{ int entryIndex = (GameCanvas.py - y - 57 + collectionLeftScroll) / 46; if (entryIndex >= 0 && entryIndex < collection[tab].Count) OpenCollectionDetail(tab, collection[tab][entryIndex].id, true); return; }
 			var bag = CollectionBag();
@@ -1018,14 +1018,14 @@ namespace Game2
 			if (Hit(x + w - 112, y + h - 35, 94, 24) && selected >= 0 && selected < gems.Count)
 			{
 				int gem = selected;
-				Send(108, q =>
+				Send(Cmd.GEM, q =>
 				{
 					q.writeByte(3);
 					q.writeByte((sbyte)gem);
 				});
 			}
 			if (Hit(x + 12, y + h - 35, 48, 22))
-			{ gemActive = !gemActive; Send(108, q => { q.writeByte(2); q.writeByte((sbyte)(gemActive ? 1 : 0)); }); }
+			{ gemActive = !gemActive; Send(Cmd.GEM, q => { q.writeByte(2); q.writeByte((sbyte)(gemActive ? 1 : 0)); }); }
 		}
 
 		private static void Frame(mGraphics g, string title, int x, int y, int w, int h, int color)
@@ -1363,7 +1363,7 @@ namespace Game2
 						foreach (var bagItem in Char.myCharz().arrItemBag)
 							if (bagItem != null && bagItem.template != null && bagItem.template.id == id && bagItem.quantity > 0 && CollectionRule(category, id) != null && !CollectionHas(category, id)) { sendable = true; break; }
 					if (sendable)
-						Send(109, q =>
+						Send(Cmd.COLLECTION, q =>
 						{
 							q.writeByte(6);
 							// 1 takes a stored item out; 0 puts a bag item in.
@@ -1689,7 +1689,7 @@ namespace Game2
 				}
 				// Recipe details arrive first, and the follow-up request goes out only after they
 				// are stored.
-				Send(110, w => w.writeByte(1));
+				Send(Cmd.LABORATORY, w => w.writeByte(1));
 				return;
 			}
 			if (command == 1)
@@ -1733,7 +1733,7 @@ namespace Game2
 				// Send runs its callback immediately. The per-iteration copy still keeps each
 				// request tied to its own category number, 1 to 5, and each reply fills
 				// collection[command - 1].
-				for (int category = 1; category <= 5; category++) { int requested = category; Send(109, w => w.writeByte((sbyte)requested)); }
+				for (int category = 1; category <= 5; category++) { int requested = category; Send(Cmd.COLLECTION, w => w.writeByte((sbyte)requested)); }
 				return;
 			}
 			if (command >= 1 && command <= 5)
@@ -1793,7 +1793,7 @@ namespace Game2
 				}
 				// The gem list arrives first, and its per-gem states are requested only once it
 				// has been read.
-				Send(108, w =>
+				Send(Cmd.GEM, w =>
 				{
 					w.writeByte(1);
 					w.writeByte(0);

@@ -328,10 +328,10 @@ namespace Game2
             }
         }
 
-        public static void RequestNews() { newsRequestedByUser = true; Send(104); }
+        public static void RequestNews() { newsRequestedByUser = true; Send(Cmd.NEWS); }
         public static void RequestLaboratory() { }
-        public static void RequestCollection() { Send(109, w => w.writeByte(0)); }
-        public static void RequestGemInlay() { Send(108, w => { w.writeByte(0); w.writeByte(0); }); }
+        public static void RequestCollection() { Send(Cmd.COLLECTION, w => w.writeByte(0)); }
+        public static void RequestGemInlay() { Send(Cmd.GEM, w => { w.writeByte(0); w.writeByte(0); }); }
 
         public static void ReadNews(Message msg)
         {
@@ -371,7 +371,7 @@ namespace Game2
             benefitOpen = true;
             benefitLoading = true;
             GameScr.info1.addInfo("Đang tải Phúc lợi...", 0);
-            Send(103);
+            Send(Cmd.BENEFIT);
         }
 
         public static void RequestSpin()
@@ -382,7 +382,7 @@ namespace Game2
             spinOpen = true;
             spinLoading = true;
             spinNotice = "";
-            Send(106);
+            Send(Cmd.SPIN_OPEN);
             // Prevent bag/menu pointer state leaking into the new popup.
             GameCanvas.clearAllPointerEvent();
         }
@@ -733,7 +733,7 @@ namespace Game2
             FeaturePanels.PaintRewardDetail(g);
         }
 
-        public static void ClaimBenefit(int index) { Send(105, w => w.writeInt(index)); }
+        public static void ClaimBenefit(int index) { Send(Cmd.BENEFIT_CLAIM, w => w.writeInt(index)); }
 
         public static bool IsSpinOpen() { return spinOpen; }
 
@@ -1124,9 +1124,9 @@ namespace Game2
             spinNotice = "Đang xác nhận lượt quay...";
             // Command 107 with a leading 1 is a spin. ClaimMilestone uses the same command with a
             // leading 0.
-            Send(107, w => { w.writeByte(1); w.writeInt(count); });
+            Send(Cmd.SPIN, w => { w.writeByte(1); w.writeInt(count); });
         }
-        public static void ClaimMilestone(int index) { Send(107, w => { w.writeByte(0); w.writeInt(index); }); }
+        public static void ClaimMilestone(int index) { Send(Cmd.SPIN, w => { w.writeByte(0); w.writeInt(index); }); }
 
         /// <summary>
         /// The writer callback is optional. The message is cleaned up right after it is handed to
