@@ -467,7 +467,7 @@ namespace Game1
             int sx, sy, sw, sh;
             InventoryInfoBounds(x, y, w, h, out sx, out sy, out sw, out sh);
             ModUiStyle.Box(g,sx,sy,sw,sh,0xffffff,0xffffff);
-            SmallImage.drawSmallImage(g,inventoryItem.template.iconID,sx+14,sy+13,0,3);
+            SmallImage.drawSmallImage(g,inventoryItem.template.iconID,sx+14,sy+13,0,mGraphics.VCENTER|mGraphics.HCENTER);
             g.setClip(sx+28,sy+5,sw-56,23);
             mFont.tahoma_7b_blue.drawString(g,inventoryItem.template.name,sx+29,sy+12,mFont.LEFT);
             g.setClip(0,0,GameCanvas.w,GameCanvas.h);
@@ -890,7 +890,7 @@ namespace Game1
             int x,y,w,h; DetailBounds(out x,out y,out w,out h);
             g.setColor(0,0.65f); g.fillRect(0,0,GameCanvas.w,GameCanvas.h);
             ModUiStyle.Box(g,x,y,w,h,0xffffff,0xd7a55a); ModUiStyle.Close(g,x+w-28,y+5);
-            SmallImage.drawSmallImage(g,detailItem.template.iconID,x+20,y+19,0,3);
+            SmallImage.drawSmallImage(g,detailItem.template.iconID,x+20,y+19,0,mGraphics.VCENTER|mGraphics.HCENTER);
             g.setClip(x+39,y+7,w-70,25);
             mFont.tahoma_7b_blue.drawString(g,detailItem.template.name,x+39,y+14,mFont.LEFT);
             g.setClip(0,0,GameCanvas.w,GameCanvas.h);
@@ -909,11 +909,11 @@ namespace Game1
             // With no stack in the bag, the template is fetched by id only for its icon; the
             // amount stays 0.
             if (template == null) template = ItemTemplates.get((short)id);
-            if (template != null) SmallImage.drawSmallImage(g,template.iconID,x-5,y,0,3);
+            if (template != null) SmallImage.drawSmallImage(g,template.iconID,x-5,y,0,mGraphics.VCENTER|mGraphics.HCENTER);
             mFont.tahoma_7_yellow.drawString(g,label+": "+Res.formatNumber(amount),x+7,y-5,mFont.LEFT);
         }
         private static void Currency(mGraphics g, Image icon, long value, int x, int y)
-        { if(icon!=null)g.drawImage(icon,x,y,3); mFont.tahoma_7b_yellow.drawString(g,Res.formatNumber(value),x+10,y-5,mFont.LEFT); }
+        { if(icon!=null)g.drawImage(icon,x,y,mGraphics.VCENTER|mGraphics.HCENTER); mFont.tahoma_7b_yellow.drawString(g,Res.formatNumber(value),x+10,y-5,mFont.LEFT); }
         /// <summary>
         /// The bar is filled to value/full, capped at 100 %. A full of 0 draws an empty bar.
         /// </summary>
@@ -933,7 +933,7 @@ namespace Game1
         {
             ModUiStyle.InventorySlotBackground(g,x,y,size,active);
             // The icon sits 3 pixels above the centre, leaving room for the quantity below.
-            if(item!=null){ GameCanvas.panel.PaintGridItemBackground(g,item,x,y-3,size,size); SmallImage.drawSmallImage(g,item.template.iconID,x+size/2,y+size/2-3,0,3); GameCanvas.panel.PaintGridItemEffect(g,item,x,y,size,size); if(item.quantity>1)InventoryQuantity(g,item.quantity,x,y,size); }
+            if(item!=null){ GameCanvas.panel.PaintGridItemBackground(g,item,x,y-3,size,size); SmallImage.drawSmallImage(g,item.template.iconID,x+size/2,y+size/2-3,0,mGraphics.VCENTER|mGraphics.HCENTER); GameCanvas.panel.PaintGridItemEffect(g,item,x,y,size,size); if(item.quantity>1)InventoryQuantity(g,item.quantity,x,y,size); }
         }
         private static void PaintNews(mGraphics g, int x, int y, int w, int h)
         {
@@ -991,7 +991,7 @@ namespace Game1
                 {
                     Entry entry=collection[tab][i];int yy=y+57+i*46-collectionLeftScroll;
                     ModUiStyle.Box(g,x+12,yy,leftBody-4,43,0xfff2d4,0xe08d58);
-                    SmallImage.drawSmallImage(g,entry.icon,x+28,yy+20,0,3);
+                    SmallImage.drawSmallImage(g,entry.icon,x+28,yy+20,0,mGraphics.VCENTER|mGraphics.HCENTER);
                     // The text clip is this row intersected with the list viewport, so rows partly
                     // scrolled out are still cut at the list edge.
                     g.setClip(x+46,Math.Max(innerY,yy),innerW-40,Math.Max(0,Math.Min(innerY+innerH,yy+43)-Math.Max(innerY,yy)));

@@ -708,7 +708,7 @@ namespace Game2
 			int sx, sy, sw, sh;
 			InventoryInfoBounds(x, y, w, h, out sx, out sy, out sw, out sh);
 			ModUiStyle.Box(g, sx, sy, sw, sh, 0xFFFFFF, 0xFFFFFF);
-			SmallImage.drawSmallImage(g, (int)inventoryItem.template.iconID, sx + 14, sy + 13, 0, 3);
+			SmallImage.drawSmallImage(g, inventoryItem.template.iconID, sx + 14, sy + 13, 0, mGraphics.VCENTER | mGraphics.HCENTER);
 			g.setClip(sx + 28, sy + 5, sw - 56, 23);
 			mFont.tahoma_7b_blue.drawString(g, inventoryItem.template.name, sx + 29, sy + 12, mFont.LEFT);
 			g.setClip(0, 0, GameCanvas.w, GameCanvas.h);
@@ -1397,7 +1397,7 @@ namespace Game2
 			g.fillRect(0, 0, GameCanvas.w, GameCanvas.h);
 			ModUiStyle.Box(g, x, y, w, h, 0xFFFFFF, 0xD7A55A);
 			ModUiStyle.Close(g, x + w - 28, y + 5);
-			SmallImage.drawSmallImage(g, (int)detailItem.template.iconID, x + 20, y + 19, 0, 3);
+			SmallImage.drawSmallImage(g, detailItem.template.iconID, x + 20, y + 19, 0, mGraphics.VCENTER | mGraphics.HCENTER);
 			g.setClip(x + 39, y + 7, w - 70, 25);
 			mFont.tahoma_7b_blue.drawString(g, detailItem.template.name, x + 39, y + 14, mFont.LEFT);
 			g.setClip(0, 0, GameCanvas.w, GameCanvas.h);
@@ -1432,7 +1432,7 @@ namespace Game2
 			}
 			if (template != null)
 			{
-				SmallImage.drawSmallImage(g, (int)template.iconID, x - 5, y, 0, 3);
+				SmallImage.drawSmallImage(g, template.iconID, x - 5, y, 0, mGraphics.VCENTER | mGraphics.HCENTER);
 			}
 			mFont.tahoma_7_yellow.drawString(g, label + ": " + Res.formatNumber(value), x + 7, y - 5, mFont.LEFT);
 		}
@@ -1573,7 +1573,7 @@ namespace Game2
 					Entry entry = collection[tab][i];
 					int rowY = y + 57 + i * 46 - collectionLeftScroll;
 					ModUiStyle.Box(g, x + 12, rowY, leftButtonW - 4, 43, 0xFFF2D4, 0xE08D58);
-					SmallImage.drawSmallImage(g, entry.icon, x + 28, rowY + 20, 0, 3);
+					SmallImage.drawSmallImage(g, entry.icon, x + 28, rowY + 20, 0, mGraphics.VCENTER | mGraphics.HCENTER);
 					g.setClip(x + 46, Math.Max(y + 57, rowY), leftButtonW - 40, Math.Max(0, Math.Min(y + h - 13, rowY + 43) - Math.Max(y + 57, rowY)));
 					mFont.tahoma_7b_dark.drawString(g, entry.name, x + 47, rowY + 5, mFont.LEFT);
 					string[] lines = mFont.tahoma_7_green.splitFontArray(CollectionBonus(tab, entry.id), leftButtonW - 40);
