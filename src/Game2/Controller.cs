@@ -28,24 +28,24 @@ namespace Game2
 			return Controller.me;
 		}
 
-		public void onConnectOK(bool isMain1)
+		public void onConnectOK(bool isMain)
 		{
-			Controller.isMain = isMain1;
+			Controller.isMain = isMain;
 			mSystem.onConnectOK();
 		}
 
-		public void onConnectionFail(bool isMain1)
+		public void onConnectionFail(bool isMain)
 		{
 			// Stats are cleared on failure and disconnect, never on connect.
 			InventoryStatSummary.Reset();
-			Controller.isMain = isMain1;
+			Controller.isMain = isMain;
 			mSystem.onConnectionFail();
 		}
 
-		public void onDisconnected(bool isMain1)
+		public void onDisconnected(bool isMain)
 		{
 			InventoryStatSummary.Reset();
-			Controller.isMain = isMain1;
+			Controller.isMain = isMain;
 			mSystem.onDisconnected();
 		}
 
@@ -53,10 +53,9 @@ namespace Game2
 		{
 			try
 			{
-				CharInfo currentCharViewInfo = GameScr.currentCharViewInfo;
 				// The index is 0..255. One outside arrItemBody throws before any field is written.
-				int num = (int)msg.reader().readUnsignedByte();
-				Item item = currentCharViewInfo.arrItemBody[num];
+				int index = msg.reader().readUnsignedByte();
+				Item item = GameScr.currentCharViewInfo.arrItemBody[index];
 				item.saleCoinLock = msg.reader().readInt();
 				item.sys = msg.reader().readByte();
 				item.options = new MyVector();
@@ -67,8 +66,7 @@ namespace Game2
 					// item.
 					for (;;)
 					{
-						ItemOption value = new ItemOption((int)msg.reader().readUnsignedByte(), (int)msg.reader().readUnsignedShort());
-						item.options.addElement(value);
+						item.options.addElement(new ItemOption(msg.reader().readUnsignedByte(), msg.reader().readUnsignedShort()));
 					}
 				}
 				catch (Exception)
@@ -77,10 +75,10 @@ namespace Game2
 			}
 			catch (Exception ex)
 			{
-				UnityEngine.Debug.LogError("[NRO-CONTROLLER] cmd=" + msg.command + " error=" + ((ex != null) ? ex.ToString() : null));
+				UnityEngine.Debug.LogError("[NRO-CONTROLLER] cmd=" + msg.command + " error=" + ex);
 				if (msg.command == -44 || msg.command == 32)
 				{
-					NpcShopTrace.Record("error cmd=" + msg.command + " " + ((ex != null) ? ex.ToString() : null));
+					NpcShopTrace.Record("error cmd=" + msg.command + " " + ex);
 				}
 			}
 		}
