@@ -25,24 +25,24 @@ namespace Game1
             return Controller.me;
         }
 
-        public void onConnectOK(bool isMain1)
+        public void onConnectOK(bool isMain)
         {
-            Controller.isMain = isMain1;
+            Controller.isMain = isMain;
             isConnectOK = true; isConnectionFail = isDisconnected = false;
             GameScr.info1.addInfo("Đã kết nối máy chủ", 0);
         }
 
-        public void onConnectionFail(bool isMain1)
+        public void onConnectionFail(bool isMain)
         {
-            Controller.isMain = isMain1;
+            Controller.isMain = isMain;
             isConnectionFail = true; isConnectOK = false;
             Char.isLoadingMap = false;
             GameCanvas.startOKDlg("Không thể kết nối tới máy chủ. Hãy kiểm tra máy chủ rồi vào lại.");
         }
 
-        public void onDisconnected(bool isMain1)
+        public void onDisconnected(bool isMain)
         {
-            Controller.isMain = isMain1;
+            Controller.isMain = isMain;
             isDisconnected = true; isConnectOK = false;
             GameCanvas.startOKDlg("Mất kết nối với máy chủ.");
         }
