@@ -557,7 +557,7 @@ namespace Game1
             // This is the same condition as the "actionable" flag in PaintPrediction, so the wager
             // buttons only send when they are drawn as enabled.
             if (predictionLoading || !predictionEnabled || predictionRolling || PredictionRemaining()==0) { GameCanvas.startOKDlg("Hiện chưa thể đặt dự đoán. Hãy chờ phiên tiếp theo."); return; }
-            Send(Cmd.PREDICTION, writer => writer.writeByte((sbyte)PredictionWagerAction(action)));
+            Send(Cmd.PREDICTION, writer => writer.writeByte(PredictionWagerAction(action)));
         }
         public static void ReadPrediction(Message msg)
         {
@@ -687,13 +687,13 @@ namespace Game1
             int left=w*38/100;
             // Tab i asks for category i+1, which ReadCollection stores in collection[i].
             for (int i = 0; i < 5; i++)
-                if (Hit(x + left + 4 + i * ((w - left - 14) / 5), y + 38, (w - left - 14) / 5 - 2, 22)) { tab=i; selected=-1; scroll=0; collectionLeftScroll=0; Send(Cmd.COLLECTION, writer => writer.writeByte((sbyte)(tab+1))); return; }
+                if (Hit(x + left + 4 + i * ((w - left - 14) / 5), y + 38, (w - left - 14) / 5 - 2, 22)) { tab=i; selected=-1; scroll=0; collectionLeftScroll=0; Send(Cmd.COLLECTION, writer => writer.writeByte(tab+1)); return; }
             int leftBody=left-22;
             if (Hit(x+10,y+32,leftBody/2-2,20)) { collectionInfo=false; collectionLeftScroll=0; return; }
             if (Hit(x+12+leftBody/2,y+32,leftBody/2-2,20)) { collectionInfo=true; collectionLeftScroll=0; return; }
             // collectionActive is not changed here; the shown code only sets it from an action 0
             // reply.
-            if (Hit(x + w - 104, y + 7, 62, 22)) { bool next=!collectionActive; Send(Cmd.COLLECTION, writer => { writer.writeByte(6); writer.writeByte(3); writer.writeByte(next ? (sbyte)1 : (sbyte)0); writer.writeInt(0); }); return; }
+            if (Hit(x + w - 104, y + 7, 62, 22)) { bool next=!collectionActive; Send(Cmd.COLLECTION, writer => { writer.writeByte(6); writer.writeByte(3); writer.writeByte(next ? 1 : 0); writer.writeInt(0); }); return; }
             if (!collectionInfo && Hit(x+10,y+57,left-22,h-70)) { int index=(GameCanvas.py-y-57+collectionLeftScroll)/46; if(index>=0 && index<collection[tab].Count) OpenCollectionDetail(tab,collection[tab][index].id,true); return; }
             List<Item> bag = CollectionBag();
             int sx=x+left+6,sy=y+65,step=Math.Max(3,(w-left-20)/42);
@@ -706,9 +706,9 @@ namespace Game1
             // 51° clockwise from the top.
             for (int i=0;i<gems.Count && i<7;i++)
             { double a=-Math.PI/2+i*Math.PI*2/7; int gx=cx+(int)(Math.Cos(a)*r),gy=cy+(int)(Math.Sin(a)*r); if (Hit(gx-20,gy-20,40,40)) { selected=i; scroll=0; break; } }
-            if (Hit(x+w-112,y+h-35,94,24) && selected>=0 && selected<gems.Count) { int gem=selected; Send(Cmd.GEM, writer => { writer.writeByte(3); writer.writeByte((sbyte)gem); }); }
+            if (Hit(x+w-112,y+h-35,94,24) && selected>=0 && selected<gems.Count) Send(Cmd.GEM, writer => { writer.writeByte(3); writer.writeByte(selected); });
             // The gem switch flips locally before the request is sent.
-            if (Hit(x+12,y+h-35,48,22)) { gemActive=!gemActive; Send(Cmd.GEM, writer => { writer.writeByte(2); writer.writeByte(gemActive ? (sbyte)1 : (sbyte)0); }); }
+            if (Hit(x+12,y+h-35,48,22)) { gemActive=!gemActive; Send(Cmd.GEM, writer => { writer.writeByte(2); writer.writeByte(gemActive ? 1 : 0); }); }
         }
         private static void Frame(mGraphics g, string title, int x, int y, int w, int h, int color)
         {
@@ -877,7 +877,7 @@ namespace Game1
                     if (!stored && Char.myCharz().arrItemBag!=null) foreach (Item item in Char.myCharz().arrItemBag) if (item!=null && item.template!=null && item.template.id==id && item.quantity>0 && CollectionRule(category,id)!=null && !CollectionHas(category,id)) { canCollect=true; break; }
                     // Action 6 carries the stored flag (1 to take out, 0 to put in), the category
                     // and the template id. The dialog closes whether or not anything was sent.
-                    if (canCollect) Send(Cmd.COLLECTION, writer => { writer.writeByte(6); writer.writeByte(stored ? (sbyte)1 : (sbyte)0); writer.writeByte((sbyte)category); writer.writeInt(id); });
+                    if (canCollect) Send(Cmd.COLLECTION, writer => { writer.writeByte(6); writer.writeByte(stored ? 1 : 0); writer.writeByte(category); writer.writeInt(id); });
                     detailItem=null;
                 }
                 if (GameCanvas.isPointerClick && !dragged && Hit(x+w-28,y+5,22,22)) detailItem=null;
@@ -1109,7 +1109,7 @@ namespace Game1
                 collectionLoaded=true;
                 // After the catalog arrives, the contents of all five categories are requested.
                 // Send writes at once, so each request carries its own category.
-                for (int i = 1; i <= 5; i++) { int category = i; Send(Cmd.COLLECTION, writer => writer.writeByte((sbyte)category)); }
+                for (int category = 1; category <= 5; category++) Send(Cmd.COLLECTION, writer => writer.writeByte(category));
                 return;
             }
             if (action>=1 && action<=5)

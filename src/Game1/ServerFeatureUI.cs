@@ -737,7 +737,7 @@ namespace Game1 {
                     int received = msg.reader().readInt(); short itemId = msg.reader().readShort(); int qty = msg.reader().readInt();
                     String info = msg.reader().readUTF(), content = msg.reader().readUTF(); msg.reader().readInt(); int need = msg.reader().readInt();
                     int optionCount = msg.reader().readUnsignedByte(); ItemOption[] options = new ItemOption[optionCount];
-                    for (int o = 0; o < optionCount; o++) options[o] = new ItemOption((int)msg.reader().readUnsignedByte(), msg.reader().readInt());
+                    for (int o = 0; o < optionCount; o++) options[o] = new ItemOption(msg.reader().readUnsignedByte(), msg.reader().readInt());
                     ItemTemplate template = ItemTemplates.get(itemId);
                     // A milestone with an unknown template is kept with a null item and icon -1,
                     // which PaintSpinUI skips. Its index is the list position sent back when

@@ -819,7 +819,7 @@ namespace Game2
 			// This is the same condition PaintPrediction uses to light the bet buttons. When it is
 			// false the tap only shows a message and nothing is sent.
 			if (predictionLoading || !predictionEnabled || predictionRolling || PredictionRemaining() == 0L) { GameCanvas.startOKDlg("Hiện chưa thể đặt dự đoán. Hãy chờ phiên tiếp theo."); return; }
-			Send(Cmd.PREDICTION, q => q.writeByte((sbyte)PredictionWagerAction(action)));
+			Send(Cmd.PREDICTION, q => q.writeByte(PredictionWagerAction(action)));
 		}
 
 		public static void ReadPrediction(Message msg)
@@ -982,7 +982,7 @@ namespace Game2
 				scroll = 0;
 				collectionLeftScroll = 0;
 				// Tab i asks for category i + 1, which the reply stores in collection[i].
-				Send(Cmd.COLLECTION, q => q.writeByte((sbyte)(tab + 1)));
+				Send(Cmd.COLLECTION, q => q.writeByte(tab + 1));
 				return;
 			}
 			int leftButtonW = left - 22;
@@ -990,7 +990,7 @@ namespace Game2
 			if (Hit(x + 12 + leftButtonW / 2, y + 32, leftButtonW / 2 - 2, 20)) { collectionInfo = true; collectionLeftScroll = 0; return; }
 			// Only the requested state is sent. collectionActive changes only when a command 0
 			// reply arrives.
-			if (Hit(x + w - 104, y + 7, 62, 22)) { bool next = !collectionActive; Send(Cmd.COLLECTION, q => { q.writeByte(6); q.writeByte(3); q.writeByte((sbyte)(next ? 1 : 0)); q.writeInt(0); }); return; }
+			if (Hit(x + w - 104, y + 7, 62, 22)) { bool next = !collectionActive; Send(Cmd.COLLECTION, q => { q.writeByte(6); q.writeByte(3); q.writeByte(next ? 1 : 0); q.writeInt(0); }); return; }
 			if (!collectionInfo && Hit(x + 10, y + 57, left - 22, h - 70))
 			{ int entryIndex = (GameCanvas.py - y - 57 + collectionLeftScroll) / 46; if (entryIndex >= 0 && entryIndex < collection[tab].Count) OpenCollectionDetail(tab, collection[tab][entryIndex].id, true); return; }
 			var bag = CollectionBag();
@@ -1017,15 +1017,14 @@ namespace Game2
 			}
 			if (Hit(x + w - 112, y + h - 35, 94, 24) && selected >= 0 && selected < gems.Count)
 			{
-				int gem = selected;
 				Send(Cmd.GEM, q =>
 				{
 					q.writeByte(3);
-					q.writeByte((sbyte)gem);
+					q.writeByte(selected);
 				});
 			}
 			if (Hit(x + 12, y + h - 35, 48, 22))
-			{ gemActive = !gemActive; Send(Cmd.GEM, q => { q.writeByte(2); q.writeByte((sbyte)(gemActive ? 1 : 0)); }); }
+			{ gemActive = !gemActive; Send(Cmd.GEM, q => { q.writeByte(2); q.writeByte(gemActive ? 1 : 0); }); }
 		}
 
 		private static void Frame(mGraphics g, string title, int x, int y, int w, int h, int color)
@@ -1367,8 +1366,8 @@ namespace Game2
 						{
 							q.writeByte(6);
 							// 1 takes a stored item out; 0 puts a bag item in.
-							q.writeByte((sbyte)(stored ? 1 : 0));
-							q.writeByte((sbyte)category);
+							q.writeByte(stored ? 1 : 0);
+							q.writeByte(category);
 							q.writeInt(id);
 						});
 					// The detail closes after a tap on the button whether or not a request was
@@ -1733,7 +1732,7 @@ namespace Game2
 				// Send runs its callback immediately. The per-iteration copy still keeps each
 				// request tied to its own category number, 1 to 5, and each reply fills
 				// collection[command - 1].
-				for (int category = 1; category <= 5; category++) { int requested = category; Send(Cmd.COLLECTION, w => w.writeByte((sbyte)requested)); }
+				for (int category = 1; category <= 5; category++) Send(Cmd.COLLECTION, w => w.writeByte(category));
 				return;
 			}
 			if (command >= 1 && command <= 5)
