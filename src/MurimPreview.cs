@@ -422,11 +422,11 @@ public sealed class MurimSkillRehearsal : MonoBehaviour
             col = u < .30f ? 0 : u < .65f ? 1 : u < 1.55f ? 2 : 3;
             // Scales the pose band so its quarter-width cell becomes 144 px wide; a 1024-px-wide
             // atlas with split 452 gives 144 × 452 / 256 ≈ 254 px.
-            float j = 144f * splits[casting] / (tex.width / 4f);
-            float s = (float)splits[casting] / tex.height;
+            float height = 144f * splits[casting] / (tex.width / 4f);
+            float band = (float)splits[casting] / tex.height;
             // The pose is drawn with its bottom on the ground line and is never mirrored.
-            GUI.DrawTextureWithTexCoords(new Rect(x - 72, Ground - j, 144, j), tex,
-                new Rect(col / 4f, 1f - s, .25f, s), true);
+            GUI.DrawTextureWithTexCoords(new Rect(x - 72, Ground - height, 144, height), tex,
+                new Rect(col / 4f, 1f - band, .25f, band), true);
             return;
         }
         Cell(tex, col % cols, col / cols, cols, rows, new Rect(x - 80, Ground - 160f * feet, 160, 160));

@@ -12,9 +12,9 @@ public static class MurimReleaseAssets
         // "murim_release/a/b".
         path = path.TrimStart('/');
         if (path.EndsWith(".png", StringComparison.Ordinal)) path = path.Substring(0, path.Length - 4);
-        TextAsset a = Resources.Load<TextAsset>("murim_release/" + path);
-        if (a == null) return null;
-        byte[] bytes = a.bytes; Resources.UnloadAsset(a); return bytes;
+        TextAsset asset = Resources.Load<TextAsset>("murim_release/" + path);
+        if (asset == null) return null;
+        byte[] bytes = asset.bytes; Resources.UnloadAsset(asset); return bytes;
     }
     public static sbyte[] LoadRms(string key)
     {

@@ -176,12 +176,12 @@ namespace Game1
         /// 86 % of the canvas, at least 330. Example: a 500-pixel canvas gives 430; a 300-pixel one
         /// still gives 330.
         /// </summary>
-        private static int W() { return Math.Max(330, GameCanvas.w * 86 / 100); }
-        private static int H() { return Math.Max(220, GameCanvas.h * 84 / 100); }
+        private static int PanelWidth() { return Math.Max(330, GameCanvas.w * 86 / 100); }
+        private static int PanelHeight() { return Math.Max(220, GameCanvas.h * 84 / 100); }
         private static void Bounds(out int x, out int y, out int w, out int h)
         {
             if (panel == 7) { PredictionBounds(out x, out y, out w, out h); return; }
-            w = W(); h = H(); x = (GameCanvas.w - w) / 2; y = (GameCanvas.h - h) / 2;
+            w = PanelWidth(); h = PanelHeight(); x = (GameCanvas.w - w) / 2; y = (GameCanvas.h - h) / 2;
         }
         /// <summary>
         /// Hit checks a held pointer, so callers also test release and click state before treating

@@ -587,11 +587,11 @@ namespace Game1 {
         /// corners are slots 0, 4, 7 and 11.
         /// </summary>
         static void GetSpinSlot(int index, int x, int y, int w, int h, out int sx, out int sy) {
-            int left = x + 21, right = x + w - 21, searchTop = y + 25, searchBottom = y + h - 25;
-            if (index < 5) { sx = left + index * (right - left) / 4; sy = searchTop; }
-            else if (index < 7) { sx = right; sy = searchTop + (index - 4) * (searchBottom - searchTop) / 3; }
-            else if (index < 12) { sx = right - (index - 7) * (right - left) / 4; sy = searchBottom; }
-            else { sx = left; sy = searchBottom - (index - 11) * (searchBottom - searchTop) / 3; }
+            int left = x + 21, right = x + w - 21, top = y + 25, bottom = y + h - 25;
+            if (index < 5) { sx = left + index * (right - left) / 4; sy = top; }
+            else if (index < 7) { sx = right; sy = top + (index - 4) * (bottom - top) / 3; }
+            else if (index < 12) { sx = right - (index - 7) * (right - left) / 4; sy = bottom; }
+            else { sx = left; sy = bottom - (index - 11) * (bottom - top) / 3; }
         }
 
         static Image spinBackdrop;
@@ -658,13 +658,13 @@ namespace Game1 {
                 Milestone m = milestones[i]; int cy = top + 22 + i * 78 - spinMilestoneScroll;
                 bool done = m.received != 0, claimable = !done && spinPoints >= m.need;
                 int mx = px + 13, mw = left - 22;
-                int panel = done ? 0x36E7C4 : claimable ? 0xFFD477 : i % 2 == 0 ? 0x37D4FF : 0xCB7FFF;
-                WheelFrame(g, mx, cy + 2, mw, 72, panel, true);
+                int accent = done ? 0x36E7C4 : claimable ? 0xFFD477 : i % 2 == 0 ? 0x37D4FF : 0xCB7FFF;
+                WheelFrame(g, mx, cy + 2, mw, 72, accent, true);
                 g.setColor(i % 2 == 0 ? 0x102A42 : 0x29183E);
                 g.fillRect(mx + 7, cy + 9, mw - 14, 32);
-                g.setColor(panel); g.fillRect(mx + 9, cy + 7, mw - 18, 1);
-                g.setColor(panel); g.fillRect(mx + 1, cy + 3, 2, 70);
-                WheelFrame(g, mx + 7, cy + 9, 26, 27, panel, false);
+                g.setColor(accent); g.fillRect(mx + 9, cy + 7, mw - 18, 1);
+                g.setColor(accent); g.fillRect(mx + 1, cy + 3, 2, 70);
+                WheelFrame(g, mx + 7, cy + 9, 26, 27, accent, false);
                 if (m.icon >= 0) SmallImage.drawSmallImage(g, m.icon, mx + 20, cy + 22, 0, mGraphics.VCENTER | mGraphics.HCENTER);
                 mFont.tahoma_7b_yellow.drawString(g, NinjaUtil.getMoneys(m.need) + " điểm", mx + 38, cy + 7, mFont.LEFT);
                 mFont.tahoma_7_white.drawString(g, "x" + NinjaUtil.getMoneys(m.quantity), mx + 38, cy + 21, mFont.LEFT);
@@ -675,7 +675,7 @@ namespace Game1 {
                 g.setColor(0x13BEDD); g.fillRect(mx + 7, cy + 40, fillW, 5);
                 g.setColor(0x82F3FF); g.fillRect(mx + 7, cy + 40, fillW, 1);
                 g.setColor(0x42C2E1); g.drawRect(mx + 7, cy + 39, barW, 6);
-                ModUiStyle.Box(g, px + 19, cy + 51, left - 34, 20, done ? 0x075637 : claimable ? 0x087D50 : 0x143F4B, panel);
+                ModUiStyle.Box(g, px + 19, cy + 51, left - 34, 20, done ? 0x075637 : claimable ? 0x087D50 : 0x143F4B, accent);
                 g.setColor(done || claimable ? 0x77FFD3 : 0x42D9EA); g.drawRect(px + 21, cy + 53, left - 38, 16);
                 mFont.tahoma_7b_white.drawStringBorder(g, done ? "ĐÃ NHẬN" : claimable ? "NHẬN QUÀ" : "Chưa đủ", px + left / 2, cy + 56, mFont.CENTER, mFont.tahoma_7_grey);
             }

@@ -278,18 +278,18 @@ namespace Game2
 			Send(Cmd.PREDICTION, w => w.writeByte(0));
 		}
 
-		private static int W()
+		private static int PanelWidth()
 		{
 			return Math.Max(330, GameCanvas.w * 86 / 100);
 		}
 
-		private static int H()
+		private static int PanelHeight()
 		{
 			return Math.Max(220, GameCanvas.h * 84 / 100);
 		}
 
 		private static void Bounds(out int x, out int y, out int w, out int h)
-		{ if (panel == 7) { PredictionBounds(out x, out y, out w, out h); return; } w = W(); h = H(); x = (GameCanvas.w - w) / 2; y = (GameCanvas.h - h) / 2; }
+		{ if (panel == 7) { PredictionBounds(out x, out y, out w, out h); return; } w = PanelWidth(); h = PanelHeight(); x = (GameCanvas.w - w) / 2; y = (GameCanvas.h - h) / 2; }
 
 		private static bool Hit(int x, int y, int w, int h)
 		{

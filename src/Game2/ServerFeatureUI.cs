@@ -134,7 +134,6 @@ namespace Game2
                 // tab column is inset by 10 on the left and 6 on the right, and the row area stops
                 // 68 short of the right edge so the claim button still receives taps.
                 if (px >= x + 10 && px <= x + leftW - 6 && py >= top && py <= top + viewH) nativeTouchMode = 1;
-                // Match the PC row scroller after the wider menu and reward column.
                 else if (benefitTabs.Count > 0 && px >= listX && px <= listX + listW - 68 && py >= top && py <= top + viewH)
                 {
                     nativeTouchMode = 4;
