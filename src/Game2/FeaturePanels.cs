@@ -810,8 +810,8 @@ namespace Game2
 			if (UpdatePredictionCurrencyTabs(x, y, w, h)) return;
 			if (PredictionHit(x, y, w, h, 35f, 834f, 375f, 85f)) { string history = "Lịch sử (cũ → mới):"; foreach (var value in predictionHistory) history += " " + (value == 0 ? "Lớn" : "Nhỏ"); GameCanvas.startOKDlg(history); return; }
 			if (PredictionHit(x, y, w, h, 435f, 834f, 385f, 85f)) { GameCanvas.startOKDlg("HƯỚNG DẪN DỰ ĐOÁN\nCộng điểm của 3 viên xúc xắc.\nNHỎ: tổng từ 3 đến 10.\nLỚN: tổng từ 11 đến 18.\nBa số giống nhau vẫn tính theo tổng.\nChọn Đặt Lớn hoặc Đặt Nhỏ, nhập số " + PredictionCurrencyName() + " và xác nhận ở bảng server.\nChỉ đặt khi phiên còn thời gian; đang lắc thì chờ kết quả.\nXúc xắc chạy là animation; số dừng là kết quả server.\nLịch sử: L = Lớn, N = Nhỏ (cũ đến mới)."); return; }
-			if (PredictionHit(x, y, w, h, 840f, 834f, 385f, 85f)) { Send(Cmd.PREDICTION, q => q.writeByte(3)); return; }
-			if (PredictionHit(x, y, w, h, 1245f, 834f, 375f, 85f)) { Send(Cmd.PREDICTION, q => q.writeByte(0)); return; }
+			if (PredictionHit(x, y, w, h, 840f, 834f, 385f, 85f)) { Send(Cmd.PREDICTION, writer => writer.writeByte(3)); return; }
+			if (PredictionHit(x, y, w, h, 1245f, 834f, 375f, 85f)) { Send(Cmd.PREDICTION, writer => writer.writeByte(0)); return; }
 			// 1 is the left button (labelled LỚN) and 2 is the right one (NHỎ). Anything else
 			// falls through without sending.
 			int action = PredictionHit(x, y, w, h, 70f, 395f, 475f, 95f) ? 1 : PredictionHit(x, y, w, h, 1110f, 395f, 480f, 95f) ? 2 : 0;
@@ -819,7 +819,7 @@ namespace Game2
 			// This is the same condition PaintPrediction uses to light the bet buttons. When it is
 			// false the tap only shows a message and nothing is sent.
 			if (predictionLoading || !predictionEnabled || predictionRolling || PredictionRemaining() == 0L) { GameCanvas.startOKDlg("Hiện chưa thể đặt dự đoán. Hãy chờ phiên tiếp theo."); return; }
-			Send(Cmd.PREDICTION, q => q.writeByte(PredictionWagerAction(action)));
+			Send(Cmd.PREDICTION, writer => writer.writeByte(PredictionWagerAction(action)));
 		}
 
 		public static void ReadPrediction(Message msg)
@@ -861,11 +861,11 @@ namespace Game2
 			if (selected >= 0 && selected < recipes.Count && Hit(x + w - 103, y + h - 35, 86, 24))
 			{
 				int slot = 0;
-				Send(Cmd.LABORATORY, q =>
+				Send(Cmd.LABORATORY, writer =>
 				{
-					q.writeByte(2);
-					q.writeInt(slot);
-					q.writeInt(selected);
+					writer.writeByte(2);
+					writer.writeInt(slot);
+					writer.writeInt(selected);
 				});
 			}
 		}
@@ -982,7 +982,7 @@ namespace Game2
 				scroll = 0;
 				collectionLeftScroll = 0;
 				// Tab i asks for category i + 1, which the reply stores in collection[i].
-				Send(Cmd.COLLECTION, q => q.writeByte(tab + 1));
+				Send(Cmd.COLLECTION, writer => writer.writeByte(tab + 1));
 				return;
 			}
 			int leftButtonW = left - 22;
@@ -990,7 +990,7 @@ namespace Game2
 			if (Hit(x + 12 + leftButtonW / 2, y + 32, leftButtonW / 2 - 2, 20)) { collectionInfo = true; collectionLeftScroll = 0; return; }
 			// Only the requested state is sent. collectionActive changes only when a command 0
 			// reply arrives.
-			if (Hit(x + w - 104, y + 7, 62, 22)) { bool next = !collectionActive; Send(Cmd.COLLECTION, q => { q.writeByte(6); q.writeByte(3); q.writeByte(next ? 1 : 0); q.writeInt(0); }); return; }
+			if (Hit(x + w - 104, y + 7, 62, 22)) { bool next = !collectionActive; Send(Cmd.COLLECTION, writer => { writer.writeByte(6); writer.writeByte(3); writer.writeByte(next ? 1 : 0); writer.writeInt(0); }); return; }
 			if (!collectionInfo && Hit(x + 10, y + 57, left - 22, h - 70))
 			{ int entryIndex = (GameCanvas.py - y - 57 + collectionLeftScroll) / 46; if (entryIndex >= 0 && entryIndex < collection[tab].Count) OpenCollectionDetail(tab, collection[tab][entryIndex].id, true); return; }
 			var bag = CollectionBag();
@@ -1017,14 +1017,14 @@ namespace Game2
 			}
 			if (Hit(x + w - 112, y + h - 35, 94, 24) && selected >= 0 && selected < gems.Count)
 			{
-				Send(Cmd.GEM, q =>
+				Send(Cmd.GEM, writer =>
 				{
-					q.writeByte(3);
-					q.writeByte(selected);
+					writer.writeByte(3);
+					writer.writeByte(selected);
 				});
 			}
 			if (Hit(x + 12, y + h - 35, 48, 22))
-			{ gemActive = !gemActive; Send(Cmd.GEM, q => { q.writeByte(2); q.writeByte(gemActive ? 1 : 0); }); }
+			{ gemActive = !gemActive; Send(Cmd.GEM, writer => { writer.writeByte(2); writer.writeByte(gemActive ? 1 : 0); }); }
 		}
 
 		private static void Frame(mGraphics g, string title, int x, int y, int w, int h, int color)
@@ -1362,13 +1362,13 @@ namespace Game2
 						foreach (var bagItem in Char.myCharz().arrItemBag)
 							if (bagItem != null && bagItem.template != null && bagItem.template.id == id && bagItem.quantity > 0 && CollectionRule(category, id) != null && !CollectionHas(category, id)) { sendable = true; break; }
 					if (sendable)
-						Send(Cmd.COLLECTION, q =>
+						Send(Cmd.COLLECTION, writer =>
 						{
-							q.writeByte(6);
+							writer.writeByte(6);
 							// 1 takes a stored item out; 0 puts a bag item in.
-							q.writeByte(stored ? 1 : 0);
-							q.writeByte(category);
-							q.writeInt(id);
+							writer.writeByte(stored ? 1 : 0);
+							writer.writeByte(category);
+							writer.writeInt(id);
 						});
 					// The detail closes after a tap on the button whether or not a request was
 					// sent.
