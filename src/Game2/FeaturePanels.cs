@@ -1729,9 +1729,8 @@ namespace Game2
 					if (category < 5) collectionCatalog[category].Add(new Entry { id = id, type = category, option = option, param = param });
 				}
 				collectionLoaded = true;
-				// Send runs its callback immediately. The per-iteration copy still keeps each
-				// request tied to its own category number, 1 to 5, and each reply fills
-				// collection[command - 1].
+				// Send runs its callback immediately, so each request carries its own category
+				// number, 1 to 5, and each reply fills collection[command - 1].
 				for (int category = 1; category <= 5; category++) Send(Cmd.COLLECTION, w => w.writeByte(category));
 				return;
 			}
