@@ -199,7 +199,7 @@ namespace Game1
             else if (panel == 3) { sw = Math.Max(110, w / 3) - 12; count = recipes.Count * 31 + 8; }
             else if (panel == 4) { int left = w * 38 / 100; sx = x + left + 4; sy = y + 65; sw = w - left - 14; sh = h - 77; int columns = Math.Max(3, (w - left - 20) / 42); count = ((CollectionBag().Count + columns - 1) / columns) * 45 + 4; }
             else if (panel == 5) { sx = x + w / 2 + 12; sy = y + 92; sw = w / 2 - 36; sh = h - 130; count = GemLines(sw).Length * 14; }
-            else if (panel == 7) { sx = x + 48 * w / 1655; sy = y + 688 * h / 950; sw = 1515 * w / 1655; sh = 109 * h / 950; count = PredictionCachedChat(Math.Max(20, sw * 85 / 100)).Length * PredictionChatStep(h); }
+            else if (panel == 7) { sx = x + 48 * w / (int)PredictionDesignW; sy = y + 688 * h / (int)PredictionDesignH; sw = 1515 * w / (int)PredictionDesignW; sh = 109 * h / (int)PredictionDesignH; count = PredictionCachedChat(Math.Max(20, sw * 85 / 100)).Length * PredictionChatStep(h); }
             else { sw = 0; sh = 0; }
             // max is 0 when the content fits, which pins scroll at 0.
             max = Math.Max(0, count - sh);
