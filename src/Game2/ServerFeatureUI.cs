@@ -414,8 +414,8 @@ namespace Game2
                     foreach (Benefit oldRow in oldTab.rows)
                         previousRewardScroll[oldTab.id + ":" + oldRow.index] = oldRow.rewardScrollX;
             benefitTabs.Clear();
-            int tabCountMessage = msg.reader().readUnsignedByte();
-            for (int ti = 0; ti < tabCountMessage; ti++)
+            int tabCount = msg.reader().readUnsignedByte();
+            for (int ti = 0; ti < tabCount; ti++)
             {
                 BenefitTab tab = new BenefitTab();
                 tab.name = msg.reader().readUTF(); msg.reader().readInt();
@@ -426,16 +426,16 @@ namespace Game2
                 {
                     int received = msg.reader().readInt(), realTab = msg.reader().readInt();
                     msg.reader().readInt(); msg.reader().readInt();
-                    string n = msg.reader().readUTF(); int need = msg.reader().readInt(); msg.reader().readByte();
-                    int cur = msg.reader().readInt(), rewardCount = msg.reader().readInt();
+                    string rowName = msg.reader().readUTF(); int need = msg.reader().readInt(); msg.reader().readByte();
+                    int current = msg.reader().readInt(), rewardCount = msg.reader().readInt();
                     // index is the row's position in the server message, counting rows skipped
                     // above. ClaimBenefit sends it and the scroll key uses it, so it must not be
                     // renumbered.
-                    Benefit row = new Benefit { index = i, tab = id, need = need, current = cur, received = received, name = n };
+                    Benefit row = new Benefit { index = i, tab = id, need = need, current = current, received = received, name = rowName };
                     for (int r = 0; r < rewardCount; r++)
                     {
-                        short icon = msg.reader().readShort();
-                        int q = msg.reader().readInt();
+                        short itemId = msg.reader().readShort();
+                        int qty = msg.reader().readInt();
                         string info = msg.reader().readUTF(), content = msg.reader().readUTF();
                         int optionCount = msg.reader().readUnsignedByte();
                         ItemOption[] options = new ItemOption[optionCount];
@@ -447,13 +447,13 @@ namespace Game2
                             if (GameScr.gI().iOptionTemplates != null && optionId < GameScr.gI().iOptionTemplates.Length && GameScr.gI().iOptionTemplates[optionId] != null)
                                 options[o] = new ItemOption(optionId, param);
                         }
-                        ItemTemplate template = ItemTemplates.get(icon);
+                        ItemTemplate template = ItemTemplates.get(itemId);
                         // A reward whose template is unknown is dropped, so a reward's position in
                         // row.rewards can differ from its position in the message.
                         if (template != null)
                         {
-                            Item item = new Item { template = template, quantity = q, itemOption = options };
-                            row.rewards.Add(new Reward { item = item, icon = template.iconID, quantity = q, name = template.name, info = info, content = content });
+                            Item item = new Item { template = template, quantity = qty, itemOption = options };
+                            row.rewards.Add(new Reward { item = item, icon = template.iconID, quantity = qty, name = template.name, info = info, content = content });
                         }
                     }
                     int scroll;
@@ -1038,14 +1038,14 @@ namespace Game2
                 for (int i = 0; i < count; i++)
                 {
                     msg.reader().readByte();
-                    short icon = msg.reader().readShort();
-                    int q = msg.reader().readInt();
+                    short itemId = msg.reader().readShort();
+                    int qty = msg.reader().readInt();
                     string info = msg.reader().readUTF(), content = msg.reader().readUTF();
                     int optionCount = msg.reader().readUnsignedByte();
                     ItemOption[] options = new ItemOption[optionCount];
                     for (int o = 0; o < optionCount; o++) options[o] = new ItemOption(msg.reader().readUnsignedByte(), msg.reader().readInt());
-                    ItemTemplate template = ItemTemplates.get(icon);
-                    if (template != null) spinItems.Add(new Reward { item = new Item { template = template, quantity = q, itemOption = options }, icon = template.iconID, quantity = q, name = template.name, info = info, content = content, index = i });
+                    ItemTemplate template = ItemTemplates.get(itemId);
+                    if (template != null) spinItems.Add(new Reward { item = new Item { template = template, quantity = qty, itemOption = options }, icon = template.iconID, quantity = qty, name = template.name, info = info, content = content, index = i });
                 }
             }
             else if (type == 1)
@@ -1056,16 +1056,16 @@ namespace Game2
                 for (int i = 0; i < count; i++)
                 {
                     int received = msg.reader().readInt();
-                    short icon = msg.reader().readShort();
-                    int q = msg.reader().readInt();
+                    short itemId = msg.reader().readShort();
+                    int qty = msg.reader().readInt();
                     string info = msg.reader().readUTF(), content = msg.reader().readUTF();
                     msg.reader().readInt();
                     int need = msg.reader().readInt();
                     int optionCount = msg.reader().readUnsignedByte();
                     ItemOption[] options = new ItemOption[optionCount];
                     for (int o = 0; o < optionCount; o++) options[o] = new ItemOption(msg.reader().readUnsignedByte(), msg.reader().readInt());
-                    ItemTemplate template = ItemTemplates.get(icon);
-                    milestones.Add(new Milestone { item = template == null ? null : new Item { template = template, quantity = q, itemOption = options }, info = info, content = content, index = i, need = need, received = received, icon = template == null ? (short)-1 : template.iconID, quantity = q, name = template == null ? "Item " + icon : template.name });
+                    ItemTemplate template = ItemTemplates.get(itemId);
+                    milestones.Add(new Milestone { item = template == null ? null : new Item { template = template, quantity = qty, itemOption = options }, info = info, content = content, index = i, need = need, received = received, icon = template == null ? (short)-1 : template.iconID, quantity = qty, name = template == null ? "Item " + itemId : template.name });
                 }
             }
             else
