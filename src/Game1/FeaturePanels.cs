@@ -978,8 +978,8 @@ namespace Game1
             int left=w*38/100,leftBody=left-22,innerY=y+57,innerH=h-70,innerX=x+10,innerW=leftBody;
             Button(g,"Đã gán",x+10,y+32,leftBody/2-2,20,!collectionInfo);Button(g,"Thông tin",x+12+leftBody/2,y+32,leftBody/2-2,20,collectionInfo);
             Button(g,collectionActive?"ON":"OFF",x+w-104,y+7,62,22,collectionActive);
-            int x2=x+left+4,slotW=(w-left-14)/5;
-            for (int i=0;i<5;i++) Button(g,collectionNames[i],x2+i*slotW,y+38,slotW-2,22,i==tab);
+            int tabX=x+left+4,slotW=(w-left-14)/5;
+            for (int i=0;i<5;i++) Button(g,collectionNames[i],tabX+i*slotW,y+38,slotW-2,22,i==tab);
             g.setClip(innerX,innerY,innerW,innerH);
             if (collectionInfo)
             {

@@ -972,11 +972,11 @@ namespace Game2
 		private static void UpdateCollection(int x, int y, int w, int h)
 		{
 			int left = w * 38 / 100;
-			int rider = x + left + 4;
+			int tabX = x + left + 4;
 			int tabW = (w - left - 14) / 5;
 			for (int i = 0; i < 5; i++)
 			{
-				if (!Hit(rider + i * tabW, y + 38, tabW - 2, 22)) continue;
+				if (!Hit(tabX + i * tabW, y + 38, tabW - 2, 22)) continue;
 				tab = i;
 				selected = -1;
 				scroll = 0;
@@ -1556,9 +1556,9 @@ namespace Game2
 			Button(g, "Đã gán", x + 10, y + 32, leftButtonW / 2 - 2, 20, !collectionInfo);
 			Button(g, "Thông tin", x + 12 + leftButtonW / 2, y + 32, leftButtonW / 2 - 2, 20, collectionInfo);
 			Button(g, collectionActive ? "ON" : "OFF", x + w - 104, y + 7, 62, 22, collectionActive);
-			int rider = x + left + 4;
+			int tabX = x + left + 4;
 			int tabW = (w - left - 14) / 5;
-			for (int i = 0; i < 5; i++) Button(g, collectionNames[i], rider + i * tabW, y + 38, tabW - 2, 22, i == tab);
+			for (int i = 0; i < 5; i++) Button(g, collectionNames[i], tabX + i * tabW, y + 38, tabW - 2, 22, i == tab);
 			g.setClip(x + 10, y + 57, leftButtonW, h - 70);
 			if (collectionInfo)
 			{
